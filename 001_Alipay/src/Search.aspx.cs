@@ -1,0 +1,122 @@
+using System;
+using System.Data;
+using CyriFen;
+
+public partial class Tel_Search : System.Web.UI.Page
+{
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        string user = Request["user"];
+        string serialno = Request["serialno"];
+        string sign = Request["sign"];
+        string str = string.Format("user={0}&serialno={1}", user, serialno);
+        string paraString = str + "&sign=" + sign;
+
+        try
+        {
+            #region 验证
+
+            if (Utils.IsEmpty(serialno) || Utils.IsEmpty(user) || Utils.IsEmpty(sign))
+            {
+                Log.WriteSysLog("Temp/TelSearch", "001 参数信息不完整\t" + paraString);
+                Response.Write("001");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+
+            #region 平台接口状态检测
+            DataRow dr = DBHelper.ExecuteReader("select config_enableapi from cyrifen_config");
+            if ((Convert.ToInt64(dr["config_enableapi"]) & 2) != 2)
+            {
+                Log.WriteSysLog("Temp/TelSearch", "002 接口关闭\t" + paraString);
+                Response.Write("002");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            #endregion
+
+            string SQL = "select user_moneylock,user_enableapi,user_parent,user_isok,user_key,user_ip,user_telmodel from cyrifen_user where user_code=@user_code";
+            DataRow drUser = DBHelper.ExecuteReader(SQL, true, DBHelper.CreateParameter("user_code", user));
+
+            #region 判断用户是否存在
+            if (drUser == null)
+            {
+                Log.WriteSysLog("Temp/TelSearch", "010 用户不存在\t" + paraString);
+                Response.Write("010");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            #endregion
+
+            #region 验证数字签名
+            string userKey = drUser["user_key"].ToString();
+            string mysign = Utils.MD5(str + "&key=" + userKey).ToLower();
+            if (sign != mysign)
+            {
+                Log.WriteSysLog("Temp/TelSearch", "004 数字签名不正确\t" + paraString);
+                Response.Write("004");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            #endregion
+
+            #region 验证用户状态
+            if (!Convert.ToBoolean(drUser["user_isok"]))
+            {
+                Log.WriteSysLog("Temp/TelSearch", "010 用户已锁定\t" + paraString);
+                Response.Write("010");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            #endregion
+
+            #region 判断用户API开关
+            if ((Convert.ToInt64(drUser["user_enableapi"]) & 2) != 2)
+            {
+                Log.WriteSysLog("Temp/TelSearch", "002 接口关闭\t" + paraString);
+                Response.Write("002");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            #endregion
+
+            #region 验证IP
+            if (!Utils.IsEmpty(drUser["user_ip"].ToString()) && !drUser["user_ip"].ToString().Contains(Utils.GetClientIP()))
+            {
+                Log.WriteSysLog("Temp/TelSearch", "003 IP未被授权\t" + paraString);
+                Response.Write("003");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            #endregion
+
+            //判断流水号是否存在
+            string SQLcount = "select telorder_statu from cyrifen_telorder where telorder_serialno=@telorder_serialno and telorder_user=@telorder_user";
+            DataRow drOrder = DBHelper.ExecuteReader(SQLcount, true, DBHelper.CreateParameter("telorder_serialno", serialno), DBHelper.CreateParameter("telorder_user", user));
+            if (drOrder == null)
+            {
+                Log.WriteSysLog("Temp/TelSearch", "005 没有对应订单号\t" + paraString);
+                Response.Write("005");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            #endregion
+
+            int statu = Convert.ToInt16(drOrder["telorder_statu"]);
+            if (statu < 1)
+            {
+                statu = 1;
+            }
+            Response.Write(statu.ToString());
+            ApplicationInstance.CompleteRequest();
+            return;
+        }
+        catch (Exception ex)
+        {
+            Log.WriteSysLog("Temp/TelSearch", "007 查询失败\t" + paraString +"\t"+ex.ToString()); 
+            Response.Write("007");
+            ApplicationInstance.CompleteRequest();
+            return;
+        }
+    }
+}

@@ -1,0 +1,205 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using CyriFen;
+
+public partial class Search_LifeQian : System.Web.UI.Page
+{
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        string user = Request["user"];
+        string type = Request["type"];
+        string province = Request["province"];
+        string city = Request["city"];
+        string company = Request["company"];
+        string userno = Request["userno"];
+        string sign = Request["sign"];
+
+        string cut = string.Format("user={0}&type={1}&province={2}&city={3}&company={4}&userno={5}", user, type, province, city, company, userno);
+        string qian = cut + "&sign=" + sign;
+
+        try
+        {
+            #region 参数
+
+            // 检查参数
+            if (Utils.IsEmpty(user) || Utils.IsEmpty(type) || Utils.IsEmpty(province) ||
+                Utils.IsEmpty(city) || Utils.IsEmpty(company) || Utils.IsEmpty(userno) || Utils.IsEmpty(sign))
+            {
+                Log.WriteSysLog("Temp/Search/LifeQian", "001 参数信息不完整\t" + qian);
+                Response.Write("001");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+
+            // 获取站点信息
+            DataRow config = DBHelper.ExecuteReader("select config_enableapi from cyrifen_config", true);
+            if ((Convert.ToInt64(config["config_enableapi"]) & 32) != 32)
+            {
+                Log.WriteSysLog("Temp/Search/LifeQian", "002 接口关闭\t" + qian);
+                Response.Write("002");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+
+            // 获取用户数据
+            string getUserSQL = "select user_enableapi,user_isok,user_key,user_ip from cyrifen_user where user_code=@user_code";
+            DataRow dataUser = DBHelper.ExecuteReader(getUserSQL, true, DBHelper.CreateParameter("user_code", user));
+            if (dataUser == null)
+            {
+                Log.WriteSysLog("Temp/Search/LifeQian", "010 用户不存在\t" + qian);
+                Response.Write("010");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            string key = dataUser["user_key"].ToString();
+
+            // 验证Sign
+            string mySign = Utils.MD5(cut + "&key=" + key).ToLower();
+            if (sign != mySign)
+            {
+                Log.WriteSysLog("Temp/Search/LifeQian", "004 数字签名不正确\t" + qian);
+                Response.Write("004");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+
+            // 用户状态
+            if (!Convert.ToBoolean(dataUser["user_isok"]))
+            {
+                Log.WriteSysLog("Temp/Search/LifeQian", "010 用户已锁定\t" + qian);
+                Response.Write("010");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+
+            // 用户权限
+            if ((Convert.ToInt64(dataUser["user_enableapi"]) & 32) != 32)
+            {
+                Log.WriteSysLog("Temp/Search/LifeQian", "002 接口关闭\t" + qian);
+                Response.Write("002");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+
+            // 用户IP
+            if (!Utils.IsEmpty(dataUser["user_ip"].ToString()) && !dataUser["user_ip"].ToString().Contains(Utils.GetClientIP()))
+            {
+                Log.WriteSysLog("Temp/Search/LifeQian", "003 IP未被授权\t" + qian);
+                Response.Write("003");
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+            #endregion
+
+            #region 请求第三方接口
+
+            DataRow apiMaster = DBHelper.ExecuteReader("select * from cyrifen_lifeapi where lifeapi_code='e138'", true);
+            string getCityCodeSQL = "select city_areano from cyrifen_city where city_name=@city_name";
+            string cityCode = DBHelper.ExecuteScalar(getCityCodeSQL, DBHelper.CreateParameter("city_name", city));
+            string mysign = string.Format("AgentId={0}&ChannelID={1}&ProvinceID={2}&CityID={3}&UserNum={4}",
+                apiMaster["lifeapi_user"].ToString(),
+                GetLifeType(type),
+                GetLifeProvince(province),
+                cityCode,
+                userno);
+            string verifystring = AES.MD5(mysign + "&MerchantKey=" + apiMaster["lifeapi_key"].ToString()).ToLower();
+            NetHelper net = new NetHelper();
+            net.Timeout = 20000;
+            net.Url = apiMaster["lifeapi_extdata"].ToString();
+            net.Method = NetHelper.RequestMethod.POST;
+            net.PostData = mysign + "&VerifyString=" + verifystring;
+            string backResult = net.SendRequest();
+            if(backResult.StartsWith("008"))
+            {
+                string[] userparam = backResult.Split('|');
+                string backXML = "<?xml version=\"1.0\" encoding=\"utf-8\"?><root>" +
+                    "<username>" + userparam[1] + "</username>" +
+                    "<money>" + userparam[2] + "</money>" +
+                    "</root>";
+                Response.Write(backXML);
+                ApplicationInstance.CompleteRequest();
+                return;
+            }
+
+            #endregion
+
+            Log.WriteSysLog("Temp/Search/LifeQian", "007 查询失败\t" + qian);
+            Response.Write("007");
+            ApplicationInstance.CompleteRequest();
+            return;
+        }
+        catch (Exception ex)
+        {
+            Log.WriteSysLog("Temp/Search/LifeQian", "007 查询失败\t" + qian + "\t" + ex.ToString());
+            Response.Write("007");
+            ApplicationInstance.CompleteRequest();
+            return;
+        }
+
+    }
+
+    #region 转换公共参数
+    // 转换类型
+    private string GetLifeType(string type)
+    {
+        string code = "";
+        switch (type)
+        {
+            case "水费":
+                code = "001"; break;
+            case "电费":
+                code = "002"; break;
+            case "燃气费":
+                code = "003"; break;
+            case "有线电视":
+                code = "005"; break;
+        }
+        return code;
+    }
+    // 转换省份
+    private string GetLifeProvince(string province)
+    {
+        string code = "";
+        switch (province)
+        {
+            case "北京市":
+                code = "01"; break;
+            case "辽宁省":
+                code = "06"; break;
+            case "上海市":
+                code = "09"; break;
+            case "江苏省":
+                code = "10"; break;
+            case "浙江省":
+                code = "11"; break;
+            case "安徽省":
+                code = "12"; break;
+            case "福建省":
+                code = "13"; break;
+            case "江西省":
+                code = "14"; break;
+            case "山东省":
+                code = "15"; break;
+            case "湖北省":
+                code = "17"; break;
+            case "湖南省":
+                code = "18"; break;
+            case "四川省":
+                code = "22"; break;
+            case "云南省":
+                code = "24"; break;
+            case "重庆市":
+                code = "31"; break;
+            default:
+                code = province; break;
+        }
+        return code;
+    }
+    #endregion
+}

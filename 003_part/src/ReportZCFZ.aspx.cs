@@ -1,0 +1,15 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using CyriFen;
+
+public partial class Money_ReportZCFZ : ManagerBase
+{
+    #region 事件
+    protected void Page_Load(object sender, EventArgs e)
+    {
+
+    }
+    #endregion
+}

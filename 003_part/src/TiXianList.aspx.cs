@@ -1,0 +1,11 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+public partial class Money_TiXianList : ManagerBase
+{
+    protected void Page_Load(object sender, EventArgs e)
+    {
+    }
+}

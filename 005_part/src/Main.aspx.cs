@@ -1,0 +1,14 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+public partial class Main_Main : UsersBase
+{
+    /// <summary>
+    /// Nothing runs on load. Behaviour comes from UsersBase and the markup.
+    /// </summary>
+    protected void Page_Load(object sender, EventArgs e)
+    {
+    }
+}

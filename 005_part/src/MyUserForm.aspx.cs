@@ -1,0 +1,16 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using CyriFen;
+
+public partial class Member_System_MyUserForm : UsersBase
+{
+    /// <summary>
+    /// Nothing runs on load. Behaviour comes from UsersBase and the markup.
+    /// </summary>
+    protected void Page_Load(object sender, EventArgs e)
+    {
+
+    }
+}
