@@ -1,0 +1,10 @@
+namespace AliPay
+{
+    public class KEN
+    {
+        public static string MD5(string str)
+        {
+            return CyriFen.Utils.MD5(str);
+        }
+    }
+}
