@@ -81,7 +81,7 @@ public partial class Bank_gopay_CallBackUrl : System.Web.UI.Page
 				string sign = AES.MD5(requestUrl + "&key=" + userkey).ToLower();
 				NetHelper nh = new NetHelper();
 				nh.Url = bankorder_callbackurl;
-				nh.Method = NetHelper.RequestMethod.Post;
+				nh.Method = NetHelper.RequestMethod.POST;
 				nh.PostData = requestUrl + "&sign=" + sign;
 				nh.SendRequest();
 				Response.Write("RespCode=0000|JumpURL=");

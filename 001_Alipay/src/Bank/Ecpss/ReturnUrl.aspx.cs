@@ -13,7 +13,7 @@ public partial class Bank_Ecpss_ReturnUrl : System.Web.UI.Page
         string Result = Request["Result"];
         string MD5info = Request["MD5info"];
         string SignMD5info = Request["SignMD5info"];
-        DataRow dr = DBHelper.ExecuteReader("Select top 1 bankapi_key from cyrifen_bankapi where bankapi_code='ecpss'");
+        DataRow dr = DBHelper.ExecuteReader("Select top 1 bankapi_key from cyrifen_bankapi where bankapi_code='ecpss'", true);
         string key = dr["bankapi_key"].ToString();
         string sign = string.Format("{0}&{1}&{2}&{3}&{4}", Account, Money, Succeed, key, Result);
         string newMd5 = Utils.MD5(sign).ToUpper();
