@@ -8,7 +8,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using CyriFen;
 
-public partial class Life_SearchCity : System.Web.UI.Page
+public partial class Search_LifeCity : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {

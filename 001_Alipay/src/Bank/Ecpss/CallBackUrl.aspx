@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="CallBackUrl.aspx.cs" Inherits="Bank_Ecpss_CallBackUrl" %>

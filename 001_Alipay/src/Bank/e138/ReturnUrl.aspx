@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="ReturnUrl.aspx.cs" Inherits="Bank_e138_ReturnUrl" %>

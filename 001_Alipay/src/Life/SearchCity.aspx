@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="SearchCity.aspx.cs" Inherits="Life_SearchCity" %>

@@ -1,0 +1,5 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="BankApiDetialList.aspx.cs" Inherits="Money_BankApiDetialList" %>
+<html><body><form id="form1" runat="server">
+<input name="startdate" /><input name="enddate" /><input name="keyfield" /><input name="keyword" /><input name="bankapi" />
+<asp:Button ID="btnExplor" runat="server" Text="导出" OnClick="btnExplor_Click" />
+</form></body></html>

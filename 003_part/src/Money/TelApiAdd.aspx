@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="TelApiAdd.aspx.cs" Inherits="Money_TelApiAdd" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="TelPriceInnerForm.aspx.cs" Inherits="Product_TelPriceInnerForm" %>

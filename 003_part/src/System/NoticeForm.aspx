@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="NoticeForm.aspx.cs" Inherits="System_NoticeForm" %>

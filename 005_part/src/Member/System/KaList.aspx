@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="KaList.aspx.cs" Inherits="Member_System_KaList" %>
