@@ -25,7 +25,7 @@ public partial class Tel_Search : System.Web.UI.Page
             }
 
             #region 平台接口状态检测
-            DataRow dr = DBHelper.ExecuteReader("select config_enableapi from cyrifen_config");
+            DataRow dr = DBHelper.ExecuteReader("select config_enableapi from cyrifen_config", true);
             if ((Convert.ToInt64(dr["config_enableapi"]) & 2) != 2)
             {
                 Log.WriteSysLog("Temp/TelSearch", "002 接口关闭\t" + paraString);
