@@ -12,8 +12,9 @@ namespace Com.Alipay
             if (sign != Core.BuildMysign(Core.FilterPara(inputPara), cfg.Key, cfg.SignType, cfg.Charset))
                 return false;
             NetHelper hp = new NetHelper();
-            hp.Url = cfg.SubmitUrl + (cfg.SubmitUrl.Contains("?") ? "&" : "?") + "service=notify_verify&partner=" + System.Web.HttpUtility.UrlEncode(cfg.Partner) + "&notify_id=" + System.Web.HttpUtility.UrlEncode(notify_id);
+            hp.Url = cfg.SubmitUrl;
             hp.Method = NetHelper.RequestMethod.GET;
+            hp.PostData = "service=notify_verify&partner=" + System.Web.HttpUtility.UrlEncode(cfg.Partner) + "&notify_id=" + System.Web.HttpUtility.UrlEncode(notify_id);
             return hp.SendRequest() == "true";
         }
     }
