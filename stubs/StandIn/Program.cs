@@ -74,6 +74,7 @@ namespace StandIn
             Vmapay.Register(); Lashou.Register(); E138Tel.Register(); Vbestpay.Register();
             Jiujiu.Register(); Esale.Register(); Shan.Register(); Ejiaofei.Register();
             BillQuery.Register();
+            Gateways.Register();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + (args.Length > 0 ? args[0] : "8090") + "/");
             listener.Start();
