@@ -91,7 +91,7 @@ namespace SqlStandIn
             {
                 if (p.Direction == ParameterDirection.ReturnValue) { ret = p; continue; }
                 string name = p.ParameterName.TrimStart('@', ':').ToLowerInvariant();
-                args.Add(name + " => @" + name);
+                args.Add("\"" + name + "\" => @" + name);
                 c.Parameters.Add(Untyped(name, p.Value));
             }
             c.CommandText = CommandType == CommandType.StoredProcedure
