@@ -29,7 +29,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "001 参数信息不完整\t" + qian);
                 Response.Write("001");
-                Response.End();
+                ApplicationInstance.CompleteRequest();
                 return;
             }
 
@@ -39,7 +39,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "002 接口关闭\t" + qian);
                 Response.Write("002");
-                Response.End();
+                ApplicationInstance.CompleteRequest();
                 return;
             }
 
@@ -50,7 +50,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "010 用户不存在\t" + qian);
                 Response.Write("010");
-                Response.End();
+                ApplicationInstance.CompleteRequest();
                 return;
             }
             string key = dataUser["user_key"].ToString();
@@ -61,7 +61,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "004 数字签名不正确\t" + qian);
                 Response.Write("004");
-                Response.End();
+                ApplicationInstance.CompleteRequest();
                 return;
             }
 
@@ -70,7 +70,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "010 用户已锁定\t" + qian);
                 Response.Write("010");
-                Response.End();
+                ApplicationInstance.CompleteRequest();
                 return;
             }
 
@@ -79,7 +79,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "002 接口关闭\t" + qian);
                 Response.Write("002");
-                Response.End();
+                ApplicationInstance.CompleteRequest();
                 return;
             }
 
@@ -88,7 +88,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "003 IP未被授权\t" + qian);
                 Response.Write("003");
-                Response.End();
+                ApplicationInstance.CompleteRequest();
                 return;
             }
             #endregion
@@ -118,7 +118,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
                     "<cityname>" + userparam[2] + "</cityname>" +
                     "</root>";
                 Response.Write(backXML);
-                Response.End();
+                ApplicationInstance.CompleteRequest();
                 return;
             }
 
@@ -126,14 +126,14 @@ public partial class Search_LifeCity : System.Web.UI.Page
 
             Log.WriteSysLog("Temp/Search/LifeCity", "007 查询失败\t" + qian);
             Response.Write("007");
-            Response.End();
+            ApplicationInstance.CompleteRequest();
             return;
         }
         catch (Exception ex)
         {
             Log.WriteSysLog("Temp/Search/LifeCity", "007 查询失败\t" + qian + "\t" + ex.ToString());
             Response.Write("007");
-            Response.End();
+            ApplicationInstance.CompleteRequest();
             return;
         }
     }
