@@ -32,9 +32,6 @@ namespace Tests
         [Fact]
         public void CookiesInASiteRequest()
         {
-            // Mono's HttpCookie reads the web configuration, which needs the application's paths, as a hosted site has.
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
             Support.AsSite();
             try
             {
@@ -47,12 +44,7 @@ namespace Tests
                 Assert.True(Utils.Response.Cookies["cyrifen_user_code"].Expires < DateTime.Now);
                 Assert.NotNull(Utils.GetCpuInfo());
             }
-            finally
-            {
-                HttpContext.Current = null;
-                AppDomain.CurrentDomain.SetData(".appPath", null);
-                AppDomain.CurrentDomain.SetData(".appVPath", null);
-            }
+            finally { HttpContext.Current = null; }
             Assert.Null(Utils.Request);
         }
 

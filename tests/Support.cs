@@ -14,7 +14,11 @@ namespace Tests
         /// <summary>Gives the test thread a request for http://localhost/, as a site has, so that Config.Load lets DBHelper through.</summary>
         public static void AsSite()
         {
+            // Under Mono a request needs the application's paths, and its first use hands ConfigurationManager to System.Web: keep the tests' own config, as a site keeps its web.config.
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory); AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            var cs = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static); object own = cs.GetValue(null);
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
+            cs.SetValue(null, own);
         }
 
         public static string Get(string url, CookieContainer cookies = null) { return Send(url, null, cookies); }
