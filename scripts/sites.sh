@@ -9,12 +9,14 @@ PARAMS=''
 for p in 'QUERY_STRING $query_string' 'REQUEST_METHOD $request_method' 'CONTENT_TYPE $content_type' 'CONTENT_LENGTH $content_length' 'SCRIPT_NAME $fastcgi_script_name' 'REQUEST_URI $request_uri' 'DOCUMENT_URI $document_uri' 'DOCUMENT_ROOT $document_root' 'SERVER_PROTOCOL $server_protocol' 'GATEWAY_INTERFACE CGI/1.1' 'REMOTE_ADDR $remote_addr' 'REMOTE_PORT $remote_port' 'SERVER_ADDR $server_addr' 'SERVER_PORT $server_port' 'SERVER_NAME $server_name' 'HTTP_HOST $http_host' 'PATH_INFO ""' 'SCRIPT_FILENAME $document_root$fastcgi_script_name'; do PARAMS+="fastcgi_param $p; "; done
 
 stop() {
-  [ -f "$NGX/nginx.pid" ] && nginx -p "$NGX" -c "$NGX/nginx.conf" -s quit 2>/dev/null
+  pids=""
+  [ -f "$NGX/nginx.pid" ] && pids="$(cat "$NGX/nginx.pid")" && nginx -p "$NGX" -c "$NGX/nginx.conf" -s quit 2>/dev/null
   for s in $SITES; do
     f="$RUN/fcgi-${s%%:*}.pid"
-    [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null; rm -f "$f"
+    [ -f "$f" ] && pids="$pids $(cat "$f")" && kill "$(cat "$f")" 2>/dev/null; rm -f "$f"
   done
-  sleep 1
+  for p in $pids; do for i in $(seq 20); do kill -0 "$p" 2>/dev/null || break; sleep 0.5; done; done
+  true
 }
 
 start() {
@@ -45,7 +47,8 @@ start() {
       code=$(curl -s -o /dev/null -w '%{http_code}' -m 600 "http://127.0.0.1:$port/") && [ "$code" != 502 ] && break
       sleep 1
     done
-    echo "$name site: http://127.0.0.1:$port/ ($code)"
+    case "$code" in 000|502) echo "$name site did not start: see $RUN/fcgi-$name.*"; exit 1 ;; esac
+    echo "$name site: http://127.0.0.1:$port/$([ "$code" = 500 ] && echo " (answers 500: see its App_Code)")"
   done
 }
 
