@@ -1,6 +1,9 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using CyriFen;
 using TelOrderAuto;
@@ -37,11 +40,11 @@ namespace Tests
         }
 
         /// <summary>An order as the send loop hands it out (processing, locked), read into a TelOrder as MainServ does.</summary>
-        TelOrder Order(string api, string apiall = null, string money = "50", decimal price = 49.8m, string tel = null)
+        TelOrder Order(string api, string apiall = null, string money = "50", decimal price = 49.8m, string tel = null, string cb = "http://127.0.0.1:1/cb")
         {
             tel = tel ?? "138" + rnd.Next(10000000, 99999999);
             Sql("insert into cyrifen_telorder(telorder_orderno,telorder_serialno,telorder_user,telorder_operators,telorder_province,telorder_money,telorder_telno,telorder_api,telorder_apiall,telorder_price,telorder_fanli,telorder_callbackurl,telorder_statu,telorder_islock) values(@o,@s,@u,'移动','浙江',@m,@t,@a,@all,@p,0.2,@cb,1,1)",
-                "o", Utils.CreateID, "s", "S" + Utils.CreateID, "u", u, "m", money, "t", tel, "a", api, "all", apiall ?? api, "p", price, "cb", "http://127.0.0.1:1/cb");
+                "o", Utils.CreateID, "s", "S" + Utils.CreateID, "u", u, "m", money, "t", tel, "a", api, "all", apiall ?? api, "p", price, "cb", cb);
             DataRow r = DBHelper.ExecuteReader("select * from cyrifen_telorder where telorder_user=@u order by id desc", true, Ps(new object[] { "u", u }));
             return new TelOrder
             {
@@ -80,6 +83,102 @@ namespace Tests
             if (code != "jiaofeitong") Assert.Equal("ok", Support.Post(Support.StandIn + "/_order", "name=" + code + "&order=" + o.orderno + "&state=" + state));
             typeof(Search).GetMethod(code).Invoke(null, new object[] { o, api });
             Assert.Equal(state, Row(o)["telorder_statu"].ToString());
+        }
+
+        [Fact]
+        public void Send_BadSignatureRefusedByProvider_EndsOrder()
+        {
+            TelApi api = Api("vmapay", Support.StandIn + "/vmapay/send", Support.StandIn + "/vmapay/query");
+            Support.Post(Support.StandIn + "/_key", "name=vmapay&key=otherkey");
+            TelOrder o = Order("vmapay");
+            Send.vmapay(o, api);
+            DataRow r = Row(o);
+            Assert.Equal("-1", r["telorder_statu"].ToString());
+            Assert.Contains("vmapay通道 返回信息：004 : 签名错误", r["telorder_memo"].ToString());
+        }
+
+        [Fact]
+        public void Send_AmountRefusedByProvider_EndsOrderWith3()
+        {
+            TelApi api = Api("e138", Support.StandIn + "/e138tel/send", Support.StandIn + "/e138tel/query");
+            TelOrder o = Order("e138", money: "40");
+            Send.e138(o, api);
+            DataRow r = Row(o);
+            Assert.Equal("3", r["telorder_statu"].ToString());
+            Assert.Contains("005 : 没有对应产品，不支持此金额充值", r["telorder_memo"].ToString());
+            Assert.Contains("所有通道已经走完", r["telorder_memo"].ToString());
+        }
+
+        [Fact]
+        public void TelOrderComplete_Failed_SwitchesToNextPricedChannel()
+        {
+            string a = u + "a", b = u + "b", c = u + "c";
+            Api(b, "", ""); Api(c, "", "");
+            Price(c, 49m);
+            TelOrder o = Order(a, a + "," + b + "," + c);
+            Common.TelOrderComplete(o, a, "A", "007 : 提交失败", 3);
+            DataRow r = Row(o);
+            Assert.Equal(new[] { "0", "0", c, "49", "0.6" }, new[] { "telorder_statu", "telorder_islock", "telorder_api", "telorder_priceinner", "telorder_lirun" }.Select(f => r[f].ToString()));
+            Assert.Contains("自动切换通道为：" + b + "，由于通道不可用", r["telorder_memo"].ToString());
+            Assert.Contains("自动切换通道为：" + c + "通道\tsystem", r["telorder_memo"].ToString());
+        }
+
+        [Fact]
+        public void TelOrderComplete_SkipsClosedAndLossChannels_EndsWhenNoneLeft()
+        {
+            string a = u + "a", b = u + "b", c = u + "c";
+            Api(b, "", "", isok: 0); Api(c, "", "");
+            Price(b, 49m); Price(c, 54m);
+            TelOrder o = Order(a, a + "," + b + "," + c);
+            Common.TelOrderComplete(o, a, "A", "007 : 提交失败", 3);
+            DataRow r = Row(o);
+            Assert.Equal("3", r["telorder_statu"].ToString());
+            Assert.Equal(a, r["telorder_api"].ToString());
+            string memo = r["telorder_memo"].ToString();
+            Assert.Contains("A 返回信息：007 : 提交失败", memo);
+            Assert.Contains(b + "通道，由于通道不可用", memo);
+            Assert.Contains(c + "通道，由于亏损太多", memo);
+            Assert.Contains("所有通道已经走完", memo);
+        }
+
+        [Fact]
+        public void CallBack_CallsMerchantWithSignedQuery_MarksOrderCalledBack()
+        {
+            Sql("insert into cyrifen_user(user_code,user_key,user_isok) values(@u,'mkey',1)", "u", u);
+            var t = new TcpListener(IPAddress.Loopback, 0);
+            t.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)t.LocalEndpoint).Port + "/";
+            t.Stop();
+            var h = new HttpListener();
+            h.Prefixes.Add(url);
+            h.Start();
+            var got = Task.Run(() =>
+            {
+                var c = h.GetContext();
+                c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("ok"), 0, 2);
+                c.Response.Close();
+                return c.Request.Url.Query;
+            });
+            TelOrder o = Order("vmapay", cb: url + "cb");
+            Common.CallBack(new TelOrder { id = o.id, callbackurl = o.callbackurl, statu = "2", serialno = o.serialno, money = o.money, telno = o.telno, user = u });
+            h.Stop();
+            string p = "user=" + u + "&serialno=" + o.serialno + "&telno=" + o.telno + "&money=50&statu=2";
+            Assert.Equal("?" + p + "&sign=" + AES.MD5(p + "&key=mkey"), got.Result);
+            Assert.Equal("1", Row(o)["telorder_iscallbak"].ToString());
+        }
+
+        [Fact]
+        public void BuilderErrorMsg_GivesCodeWithProviderMessage()
+        {
+            Assert.Equal("008 : 提交成功", Common.BuilderErrorMsg("e138", " 008"));
+            Assert.Equal("0006 : 余额不足", Common.BuilderErrorMsg("jiujiu", "0006"));
+            Assert.Equal("shan异常，无返回代码,请人工核实", Common.BuilderErrorMsg("shan", null));
+        }
+
+        [Fact]
+        public void BuilderErrorMsg_UnknownCode_SaysSubmitFailedWithCode()
+        {
+            Assert.Equal("999 : 提交失败,失败信息999", Common.BuilderErrorMsg("vmapay", "999"));
         }
     }
 }
