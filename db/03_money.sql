@@ -68,7 +68,7 @@ declare t record;
 begin
   select * into t from cyrifen_tixian x where x.id = $2 for update;
   if not found or t.tixian_statu = 2 then return 0; end if;
-  if $1 = 2 and cyrifen_usermoney(14, t.tixian_user, -t.tixian_money, split_part($3, E'\t', 3), null, '提现') = 0 then return 0; end if;
+  if $1 = 2 and cyrifen_usermoney(14, t.tixian_user, -t.tixian_money, split_part(rtrim($3, E'\n'), E'\t', 3), null, '提现') = 0 then return 0; end if;
   update cyrifen_tixian x set tixian_statu = $1, tixian_editdate = now(), tixian_memo = coalesce(tixian_memo, '') || $3 where x.id = $2;
   return 1;
 end $$;
