@@ -100,5 +100,21 @@ namespace Tests
             Assert.EndsWith("\tsecond", lines[1]);
             Assert.True(DateTime.Now - DateTime.Parse(lines[0].Split('\t')[0]) < TimeSpan.FromMinutes(1));
         }
+    
+        [Fact]
+        public void XmlHelperExample()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "LibraryTests-notices.xml");
+            File.WriteAllText(file, "<notices></notices>");
+            Assert.True(XmlHelper.AddElement(file, "notices", "notice", new[] { "id", "title" }, new[] { "1", "Maintenance tonight" }));
+            Assert.True(XmlHelper.AddElement(file, "notices", "notice", new[] { "id", "title" }, new[] { "2", "New prices" }));
+            Assert.True(XmlHelper.UpdateElement(file, "notices", "id", "2", new[] { "title" }, new[] { "New prices from Monday" }));
+            Assert.True(XmlHelper.DeleteNode(file, "notices", "id", "1"));
+            var rows = XmlHelper.ReadXml(file).Rows;
+            Assert.Equal(1, rows.Count);
+            Assert.Equal("New prices from Monday", rows[0]["title"]);
+            Assert.False(XmlHelper.AddElement(file, "missing", "notice", new[] { "id" }, new[] { "3" }));
+            Assert.NotNull(Err.ErrString);
+        }
     }
 }
