@@ -100,7 +100,6 @@ namespace Tests
             Assert.EndsWith("\tsecond", lines[1]);
             Assert.True(DateTime.Now - DateTime.Parse(lines[0].Split('\t')[0]) < TimeSpan.FromMinutes(1));
         }
-    
         [Fact]
         public void XmlHelperExample()
         {
