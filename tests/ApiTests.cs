@@ -92,7 +92,7 @@ namespace Tests
             Sql("update cyrifen_user set user_isok=1 where user_code=@u", "u", u);
             try
             {
-                Sql("update cyrifen_config set config_enableapi=config_enableapi&~2");
+                Sql("update cyrifen_config set config_enableapi=config_enableapi & ~2");
                 Assert.Equal("002", Tel(u));
             }
             finally { Sql("update cyrifen_config set config_enableapi=config_enableapi|2"); }
