@@ -113,6 +113,20 @@ namespace Tests
         }
 
         [Fact]
+        public void TelOrder_UnderParent_RebateAndProfitFromParentPrice_RefusedBelowCostLessThree()
+        {
+            Sql("insert into cyrifen_user(user_code,user_telmodel) values(@p,@p)", "p", u + "p");
+            Sql("update cyrifen_user set user_parent=@p where user_code=@u", "p", u + "p", "u", u);
+            Sql("insert into cyrifen_telproduct(telproduct_user,telproduct_operators,telproduct_province,telproduct_money,telproduct_price) values(@p,'移动',@v,50,48)", "p", u + "p", "v", prov);
+            Assert.Equal("008", Tel(u));
+            DataRow o = Row("select * from cyrifen_telorder where telorder_serialno=@c", u);
+            Assert.Equal(new[] { 1.5m, -1m }, new[] { o["telorder_fanli"], o["telorder_lirun"] }.Select(Convert.ToDecimal));
+            Assert.Equal(u + "p", o["telorder_parent"]);
+            Sql("update cyrifen_telproduct set telproduct_price=45.9 where telproduct_user=@p", "p", u + "p");
+            Assert.Equal("005", Tel(u + "2"));
+        }
+
+        [Fact]
         public void LifeOrder_Placed_StandsOpenWithPrices_BalanceTaken()
         {
             Assert.Equal("008", Life(u));
