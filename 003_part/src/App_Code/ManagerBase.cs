@@ -24,7 +24,7 @@ public class ManagerBase : System.Web.UI.Page
         this.login_name = CyriFen.Utils.GetCookie("cyrifen_login_name");
         if (login_id == "")
         {
-            Response.Redirect("../Default.aspx", false);
+            Response.Redirect("../Default.aspx", true);
             return;
         }
         base.OnLoad(e);
