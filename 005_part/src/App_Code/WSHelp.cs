@@ -99,7 +99,7 @@ public class WSHelp : System.Web.Services.WebService
     public string DESEncrypt(string pass)
     {
 
-        return AES.DESEncrypt(pass, "changeme");
+        return AES.DESEncrypt(pass, "CHANGEME");
 
     }
 
