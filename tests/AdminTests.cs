@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Web;
 using CyriFen;
 using Xunit;
+using static Tests.Support;
 
 namespace Tests
 {
@@ -27,13 +28,6 @@ namespace Tests
             lock (Rnd) acc = Rnd.Next(100000, int.MaxValue);
             Staff(u, 1);
             cc = Login(u, "pw" + u, out login);
-        }
-
-        static int Sql(string sql, params object[] nv)
-        {
-            var p = new IDbDataParameter[nv.Length / 2];
-            for (int i = 0; i < p.Length; i++) p[i] = DBHelper.CreateParameter((string)nv[2 * i], nv[2 * i + 1]);
-            return DBHelper.ExecuteNonQuery(sql, p);
         }
 
         static string One(string sql, string code, int a = 0) { return DBHelper.ExecuteScalar(sql, DBHelper.CreateParameter("c", code), DBHelper.CreateParameter("a", a)); }

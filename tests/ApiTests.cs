@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using CyriFen;
 using Xunit;
+using static Tests.Support;
 
 namespace Tests
 {
@@ -28,13 +29,6 @@ namespace Tests
             Sql("insert into cyrifen_telpriceinner(telpriceinner_api,telpriceinner_operators,telpriceinner_province,telpriceinner_money,telpriceinner_price) values(@u,'移动',@v,50,49)", "u", u, "v", prov);
             Sql("insert into cyrifen_lifeapi(lifeapi_code,lifeapi_price) values(@u,0.98)", "u", u);
             Sql("insert into cyrifen_lifeproduct(lifeproduct_type,lifeproduct_province,lifeproduct_city,lifeproduct_company,lifeproduct_api) values('水费',@v,@c,'Co',@u)", "u", u, "v", prov, "c", city);
-        }
-
-        static int Sql(string sql, params object[] nv)
-        {
-            var p = new IDbDataParameter[nv.Length / 2];
-            for (int i = 0; i < p.Length; i++) p[i] = DBHelper.CreateParameter((string)nv[2 * i], nv[2 * i + 1]);
-            return DBHelper.ExecuteNonQuery(sql, p);
         }
 
         static DataRow Row(string sql, string code) { return DBHelper.ExecuteReader(sql, true, DBHelper.CreateParameter("c", code)); }

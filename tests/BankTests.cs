@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using CyriFen;
 using Xunit;
+using static Tests.Support;
 
 namespace Tests
 {
@@ -57,13 +58,6 @@ namespace Tests
         }
 
         public void Dispose() { merchant.Close(); }
-
-        static int Sql(string sql, params object[] nv)
-        {
-            var p = new IDbDataParameter[nv.Length / 2];
-            for (int i = 0; i < p.Length; i++) p[i] = DBHelper.CreateParameter((string)nv[2 * i], nv[2 * i + 1]);
-            return DBHelper.ExecuteNonQuery(sql, p);
-        }
 
         static DataRow Order(string sn) { return DBHelper.ExecuteReader("select * from cyrifen_bankorder where bankorder_serialno=@s", true, DBHelper.CreateParameter("s", sn)); }
 

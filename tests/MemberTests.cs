@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using CyriFen;
 using Xunit;
+using static Tests.Support;
 
 namespace Tests
 {
@@ -27,13 +28,6 @@ namespace Tests
             Sql("insert into cyrifen_telproduct(telproduct_user,telproduct_operators,telproduct_province,telproduct_money,telproduct_price,telproduct_api,telproduct_apiname) values(@u,'移动',@v,50,49.5,@u,'A')", "u", u, "v", prov);
             Sql("insert into cyrifen_telpriceinner(telpriceinner_api,telpriceinner_operators,telpriceinner_province,telpriceinner_money,telpriceinner_price) values(@u,'移动',@v,50,49)", "u", u, "v", prov);
             Sql("insert into cyrifen_lifeapi(lifeapi_code,lifeapi_price) values(@u,0.98)", "u", u);
-        }
-
-        static int Sql(string sql, params object[] nv)
-        {
-            var p = new IDbDataParameter[nv.Length / 2];
-            for (int i = 0; i < p.Length; i++) p[i] = DBHelper.CreateParameter((string)nv[2 * i], nv[2 * i + 1]);
-            return DBHelper.ExecuteNonQuery(sql, p);
         }
 
         static string Scalar(string sql, string v) { return DBHelper.ExecuteScalar(sql, DBHelper.CreateParameter("c", v)); }

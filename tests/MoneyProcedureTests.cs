@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using CyriFen;
 using Xunit;
+using static Tests.Support;
 
 namespace Tests
 {
@@ -13,13 +14,6 @@ namespace Tests
         readonly string code = "mp" + Guid.NewGuid().ToString("N").Substring(0, 10);
 
         public MoneyProcedureTests() { Support.AsSite(); }
-
-        static IDbDataParameter[] Ps(object[] nv)
-        {
-            var p = new IDbDataParameter[nv.Length / 2];
-            for (int i = 0; i < p.Length; i++) p[i] = DBHelper.CreateParameter((string)nv[2 * i], nv[2 * i + 1]);
-            return p;
-        }
 
         static int Call(string proc, params object[] nv) { return Convert.ToInt16(DBHelper.ExecuteScalar(proc, Ps(nv))); }
 

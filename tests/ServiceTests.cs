@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using CyriFen;
 using TelOrderAuto;
 using Xunit;
-
 namespace Tests
 {
     /// <summary>The order service's jobs (002_TelOrderAuto) behind the licence check: Send, Search and Common called on a site's thread, the providers' stand-in running.</summary>
@@ -19,21 +18,12 @@ namespace Tests
 
         public ServiceTests() { Support.AsSite(); }
 
-        static IDbDataParameter[] Ps(object[] nv)
-        {
-            var p = new IDbDataParameter[nv.Length / 2];
-            for (int i = 0; i < p.Length; i++) p[i] = DBHelper.CreateParameter((string)nv[2 * i], nv[2 * i + 1]);
-            return p;
-        }
-
-        static void Sql(string sql, params object[] nv) { DBHelper.ExecuteNonQuery(sql, Ps(nv)); }
-
         /// <summary>A channel row (the key given to the stand-in too), read back as the service reads it.</summary>
         static TelApi Api(string code, string send, string search, string extdata = "", int isok = 1)
         {
             string key = "k" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Sql("delete from cyrifen_telapi where telapi_code=@c", "c", code);
-            Sql("insert into cyrifen_telapi(telapi_code,telapi_name,telapi_user,telapi_key,telapi_submiturl,telapi_searchurl,telapi_callbackurl,telapi_extdata,telapi_isok) values(@c,@n,'agent1',@k,@s,@q,@b,@e,@i)",
+            Support.Sql("delete from cyrifen_telapi where telapi_code=@c", "c", code);
+            Support.Sql("insert into cyrifen_telapi(telapi_code,telapi_name,telapi_user,telapi_key,telapi_submiturl,telapi_searchurl,telapi_callbackurl,telapi_extdata,telapi_isok) values(@c,@n,'agent1',@k,@s,@q,@b,@e,@i)",
                 "c", code, "n", code + "通道", "k", key, "s", send, "q", search, "b", Support.StandIn + "/notify", "e", extdata, "i", isok);
             Support.Post(Support.StandIn + "/_key", "name=" + code + "&key=" + key + (code == "esale" ? extdata : ""));
             return new TelApi().GetTelApi(code);
@@ -43,9 +33,9 @@ namespace Tests
         TelOrder Order(string api, string apiall = null, string money = "50", decimal price = 49.8m, string tel = null, string cb = "http://127.0.0.1:1/cb")
         {
             tel = tel ?? "138" + rnd.Next(10000000, 99999999);
-            Sql("insert into cyrifen_telorder(telorder_orderno,telorder_serialno,telorder_user,telorder_operators,telorder_province,telorder_money,telorder_telno,telorder_api,telorder_apiall,telorder_price,telorder_fanli,telorder_callbackurl,telorder_statu,telorder_islock) values(@o,@s,@u,'移动','浙江',@m,@t,@a,@all,@p,0.2,@cb,1,1)",
+            Support.Sql("insert into cyrifen_telorder(telorder_orderno,telorder_serialno,telorder_user,telorder_operators,telorder_province,telorder_money,telorder_telno,telorder_api,telorder_apiall,telorder_price,telorder_fanli,telorder_callbackurl,telorder_statu,telorder_islock) values(@o,@s,@u,'移动','浙江',@m,@t,@a,@all,@p,0.2,@cb,1,1)",
                 "o", Utils.CreateID, "s", "S" + Utils.CreateID, "u", u, "m", money, "t", tel, "a", api, "all", apiall ?? api, "p", price, "cb", cb);
-            DataRow r = DBHelper.ExecuteReader("select * from cyrifen_telorder where telorder_user=@u order by id desc", true, Ps(new object[] { "u", u }));
+            DataRow r = DBHelper.ExecuteReader("select * from cyrifen_telorder where telorder_user=@u order by id desc", true, Support.Ps(new object[] { "u", u }));
             return new TelOrder
             {
                 id = r["id"].ToString(), operators = r["telorder_operators"].ToString(), province = r["telorder_province"].ToString(), orderno = r["telorder_orderno"].ToString(),
@@ -54,11 +44,11 @@ namespace Tests
             };
         }
 
-        static DataRow Row(TelOrder o) { return DBHelper.ExecuteReader("select * from cyrifen_telorder where id=@id", true, Ps(new object[] { "id", o.id })); }
+        static DataRow Row(TelOrder o) { return DBHelper.ExecuteReader("select * from cyrifen_telorder where id=@id", true, Support.Ps(new object[] { "id", o.id })); }
 
         static void Price(string api, decimal price)
         {
-            Sql("insert into cyrifen_telpriceinner(telpriceinner_api,telpriceinner_operators,telpriceinner_province,telpriceinner_money,telpriceinner_price) values(@a,'移动','浙江',50,@p)", "a", api, "p", price);
+            Support.Sql("insert into cyrifen_telpriceinner(telpriceinner_api,telpriceinner_operators,telpriceinner_province,telpriceinner_money,telpriceinner_price) values(@a,'移动','浙江',50,@p)", "a", api, "p", price);
         }
 
         [Theory]
@@ -144,7 +134,7 @@ namespace Tests
         [Fact]
         public void CallBack_CallsMerchantWithSignedQuery_MarksOrderCalledBack()
         {
-            Sql("insert into cyrifen_user(user_code,user_key,user_isok) values(@u,'mkey',1)", "u", u);
+            Support.Sql("insert into cyrifen_user(user_code,user_key,user_isok) values(@u,'mkey',1)", "u", u);
             var t = new TcpListener(IPAddress.Loopback, 0);
             t.Start();
             string url = "http://127.0.0.1:" + ((IPEndPoint)t.LocalEndpoint).Port + "/";

@@ -1,8 +1,10 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Web;
+using CyriFen;
 
 namespace Tests
 {
@@ -20,6 +22,16 @@ namespace Tests
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
             cs.SetValue(null, own);
         }
+
+        /// <summary>DBHelper parameters from name, value pairs.</summary>
+        public static IDbDataParameter[] Ps(params object[] nv)
+        {
+            var p = new IDbDataParameter[nv.Length / 2];
+            for (int i = 0; i < p.Length; i++) p[i] = DBHelper.CreateParameter((string)nv[2 * i], nv[2 * i + 1]);
+            return p;
+        }
+
+        public static int Sql(string sql, params object[] nv) { return DBHelper.ExecuteNonQuery(sql, Ps(nv)); }
 
         public static string Get(string url, CookieContainer cookies = null) { return Send(url, null, cookies); }
 
