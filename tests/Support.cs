@@ -17,8 +17,10 @@ namespace Tests
         public static void AsSite()
         {
             // Under Mono a request needs the application's paths, and its first use hands ConfigurationManager to System.Web: keep the tests' own config, as a site keeps its web.config.
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory); AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            var cs = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static); object own = cs.GetValue(null);
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            var cs = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object own = cs.GetValue(null);
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
             cs.SetValue(null, own);
         }
