@@ -2,14 +2,15 @@
 -- Money: an agent's orders are paid from user_moneylock (ledger account 49); bank collections are paid into user_money (14);
 -- channels' balances telapi_money (11), bankapi_money (10), lifeapi_money (9).
 
--- One ledger row; ad_amount is the account's total after it.
+-- One ledger row; um is the party's balance after it (null: the account's total), ad_amount the account's total after it
+-- (the sum of its parties' balances, or for a company account its last total moved by this row).
 create function cyrifen_adadd(a integer, u varchar, o varchar, t varchar, m numeric, mf numeric, um numeric, lg varchar, me varchar) returns void language sql as $$
   insert into cyrifen_accountdetial (ad_account, ad_user, ad_order, ad_type, ad_money, ad_moneyfu, ad_usermount, ad_amount, ad_login, ad_memo)
-  select a, u, o, t, m, mf, um, case a
+  select a, u, o, t, m, mf, coalesce(um, total), total, lg, me from (select case a
     when 14 then (select sum(user_money) from cyrifen_user) when 49 then (select sum(user_moneylock) from cyrifen_user)
     when 11 then (select sum(telapi_money) from cyrifen_telapi) when 10 then (select sum(bankapi_money) from cyrifen_bankapi)
     when 9 then (select sum(lifeapi_money) from cyrifen_lifeapi)
-    else coalesce((select ad_amount from cyrifen_accountdetial where ad_account = a order by id desc limit 1), 0) + m - mf end, lg, me
+    else coalesce((select ad_amount from cyrifen_accountdetial where ad_account = a order by id desc limit 1), 0) + m - mf end total) x
 $$;
 
 -- Takes the price from the agent's balance (less the deposit) and adds the order waiting (0). 1 done, 0 refused.

@@ -3,15 +3,10 @@
 -- 9 bill channels (lifeapi_money), 10 bank channels (bankapi_money), 11 top-up channels (telapi_money);
 -- any other ad_account is one of the company's own accounts, whose balance is the sum of its rows.
 
--- One ledger row: m > 0 goes to ad_money, m < 0 to ad_moneyfu; bal is the party's balance after (null: the account's),
--- ad_amount the account's total after (the sum of its parties' balances, or for a company account of its rows).
+-- One ledger row through cyrifen_adadd (02_orders.sql): m > 0 goes to ad_money, m < 0 to ad_moneyfu;
+-- bal is the party's balance after (null: the account's total).
 create function cyrifen_adwrite(ord varchar, acc int, usr varchar, m numeric, bal numeric, lg varchar, mm varchar) returns void language sql as $$
-  insert into cyrifen_accountdetial(ad_order, ad_adddate, ad_account, ad_user, ad_money, ad_moneyfu, ad_usermount, ad_amount, ad_login, ad_memo)
-  select ord, now(), acc, usr, greatest(m, 0), greatest(-m, 0), coalesce(bal, t), t, lg, mm
-  from (select case acc when 14 then (select sum(user_money) from cyrifen_user) when 49 then (select sum(user_moneylock) from cyrifen_user)
-    when 9 then (select sum(lifeapi_money) from cyrifen_lifeapi) when 10 then (select sum(bankapi_money) from cyrifen_bankapi)
-    when 11 then (select sum(telapi_money) from cyrifen_telapi)
-    else (select coalesce(sum(ad_money - ad_moneyfu), 0) from cyrifen_accountdetial where ad_account = acc) + m end t) x;
+  select cyrifen_adadd(acc, usr, ord, '', greatest(m, 0), greatest(-m, 0), bal, lg, mm);
 $$;
 
 create function cyrifen_adorder() returns varchar language sql as $$
