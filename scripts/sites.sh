@@ -3,7 +3,7 @@
 # (ports in env.sh, the API site also on port 80 for the upstream host names). Config and logs go to $RUN.
 . "$(dirname "$0")/env.sh"
 SITES="api:$API_PORT:001_Alipay admin:$ADMIN_PORT:003_part member:$MEMBER_PORT:005_part"
-HOSTS="api.upstream.example api.payservice.example"
+HOSTS="api.upstream.example api.payservice.example www.gopay.com.cn"
 NGX="$RUN/nginx"
 PARAMS=''
 for p in 'QUERY_STRING $query_string' 'REQUEST_METHOD $request_method' 'CONTENT_TYPE $content_type' 'CONTENT_LENGTH $content_length' 'SCRIPT_NAME $fastcgi_script_name' 'REQUEST_URI $request_uri' 'DOCUMENT_URI $document_uri' 'DOCUMENT_ROOT $document_root' 'SERVER_PROTOCOL $server_protocol' 'GATEWAY_INTERFACE CGI/1.1' 'REMOTE_ADDR $remote_addr' 'REMOTE_PORT $remote_port' 'SERVER_ADDR $server_addr' 'SERVER_PORT $server_port' 'SERVER_NAME $server_name' 'HTTP_HOST $http_host' 'PATH_INFO ""' 'SCRIPT_FILENAME $document_root$fastcgi_script_name'; do PARAMS+="fastcgi_param $p; "; done
@@ -20,7 +20,7 @@ stop() {
 }
 
 start() {
-  grep -q "api.upstream.example" /etc/hosts || echo "127.0.0.1 $HOSTS" >> /etc/hosts
+  grep -q "www.gopay.com.cn" /etc/hosts || echo "127.0.0.1 $HOSTS" >> /etc/hosts
   mkdir -p "$NGX/tmp"
   { echo "user root; worker_processes 1; pid $NGX/nginx.pid; error_log $NGX/error.log;"
     echo "events { worker_connections 256; }"
