@@ -74,7 +74,7 @@ namespace Tests
         /// <summary>The auto-posting form of a page: its action and its fields, url-encoded.</summary>
         static Tuple<string, string> Form(string html)
         {
-            var fields = Regex.Matches(html, "name=[\"']([^\"']*)[\"'] value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value)));
+            var fields = Regex.Matches(html, "name=[\"']([^\"']*)[\"'](?: id=\"\\w+\")? value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value)));
             return Tuple.Create(HttpUtility.HtmlDecode(Regex.Match(html, "action=\"([^\"]*)\"").Groups[1].Value), string.Join("&", fields));
         }
 
@@ -102,9 +102,11 @@ namespace Tests
         [Fact]
         public void Submit_RecordsOrderWithCostRebateAndProfit()
         {
-            Assert.Contains("<select name=\"bank\"", Merchant("Default.aspx", u, ""));
-            Assert.Contains("Submit.aspx", Merchant("Default.aspx", u, "ALIPAY"));
-            var gw = Form(Merchant("Submit.aspx", u, "ALIPAY"));
+            string chooser = Merchant("Default.aspx", u, "");
+            Assert.Contains("<select name=\"bank\"", chooser);
+            var submit = Form(Support.Post(Support.Api + "/Bank/Default.aspx", Form(chooser).Item2 + "&bank=ALIPAY"));
+            Assert.Equal("Submit.aspx", submit.Item1);
+            var gw = Form(Support.Post(Support.Api + "/Bank/Submit.aspx", submit.Item2));
             DataRow o = Order(u);
             Assert.Equal(new[] { u, u + "p", "ALIPAY", "alipay", "at", cb + "notify", cb + "ret", "0" }, new[] { "user", "parent", "bank", "api", "attach", "callbackurl", "returnurl", "statu" }.Select(c => o["bankorder_" + c].ToString()));
             Assert.Equal(new[] { 10m, 9.8m, 9.95m, 0.1m, 0.05m }, new[] { "money", "cost", "costget", "lirun", "fanli" }.Select(c => Convert.ToDecimal(o["bankorder_" + c])));
