@@ -81,13 +81,17 @@ namespace Tests
         }
 
         [Fact]
-        public void Gate_VisitorNotLoggedIn_SentToLogin_WebMethodsEmpty()
+        public void Gate_VisitorNotLoggedIn_SentToLogin_WebMethodsEmpty_PostedExportNotSent()
         {
             Assert.StartsWith("REDIRECT /Default.aspx", Support.Get(Support.Member + "/Member/Money/TiXianList.aspx", c));
             Assert.Equal("{\"d\":[]}", Ws("/WSHelp.asmx/SelectAll", "{\"abiao\":\"cyrifen_user\",\"orderStr\":\"\",\"ziduanStr\":\"user_code\"}", c));
             Assert.Equal("{\"d\":\"\"}", Ws("/OrderWS.asmx/showPrice", "{\"telorder_user\":\"" + u + "\",\"telorder_operators\":\"移动\",\"telorder_province\":\"" + prov + "\",\"telorder_money\":\"50\"}", c));
             Assert.Contains("\"ReturnStr\":\"提交失败\"", Order());
             Assert.Equal("0", Scalar("select count(*) from cyrifen_telorder where telorder_user=@c", u));
+            Login();
+            string xls = Export("DetialList", new CookieContainer());
+            Assert.StartsWith("REDIRECT /Default.aspx", xls);
+            Assert.DoesNotContain("<table", xls);
         }
 
         [Fact]
@@ -97,6 +101,14 @@ namespace Tests
             Assert.Contains("\"user_name\":\"N" + u + "\"", Ws("/WSHelp.asmx/SelectBy", "{\"where\":\"where user_code=@c\",\"paraInfo\":{\"c\":\"" + u + "\"},\"abiao\":\"cyrifen_user\",\"ziduanStr\":\"user_name\",\"orderStr\":\"\"}", c));
         }
 
+        /// <summary>Opens a Member/Money list logged in, then posts its export (the __ fields it rendered, today's dates, btnExplor) with the cookies in post.</summary>
+        string Export(string p, CookieContainer post)
+        {
+            string page = Support.Member + "/Member/Money/" + p + ".aspx", form = Support.Get(page, c);
+            string hidden = string.Concat(Regex.Matches(form, "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(m.Groups[2].Value) + "&"));
+            return Support.Post(page, hidden + "startdate=" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "&enddate=" + DateTime.Today.ToString("yyyy-MM-dd") + "&adtype=&keyfield=&keyword=&btnExplor=" + HttpUtility.UrlEncode("导出"), post);
+        }
+
         [Fact]
         public void Exports_DownloadOwnLedgerRows()
         {
@@ -104,9 +116,7 @@ namespace Tests
             Login();
             foreach (string p in new[] { "DetialList", "LockDetialList" })
             {
-                string page = Support.Member + "/Member/Money/" + p + ".aspx", form = Support.Get(page, c);
-                string hidden = string.Concat(Regex.Matches(form, "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(m.Groups[2].Value) + "&"));
-                string xls = Support.Post(page, hidden + "startdate=" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "&enddate=" + DateTime.Today.ToString("yyyy-MM-dd") + "&adtype=&keyfield=&keyword=&btnExplor=" + HttpUtility.UrlEncode("导出"), c);
+                string xls = Export(p, c);
                 string mine = p == "DetialList" ? "O14" : "O49";
                 Assert.Contains("<th>订单号</th>", xls);
                 Assert.Contains("<td>" + mine + "</td>", xls);

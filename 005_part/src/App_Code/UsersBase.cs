@@ -21,7 +21,7 @@ public class UsersBase : System.Web.UI.Page
         user_id = Utils.GetCookie("cyrifen_user_id");
         if (user_code == "")
         {
-            Response.Redirect("../../Default.aspx", false);
+            Response.Redirect("../../Default.aspx", true);
             return;
         }
 
