@@ -79,10 +79,12 @@ create function cyrifen_telordergetsearch() returns setof cyrifen_telorder langu
   returning t.*
 $$;
 
--- The callback loop: finished orders with a callback URL not yet called back, handed out once (locked).
+-- The callback loop: finished orders with a callback URL not yet called back, handed out (locked, hand-out time noted);
+-- one whose callback failed (still locked) is handed out again a minute later.
 create function cyrifen_telordergetcallback() returns setof cyrifen_telorder language sql as $$
-  update cyrifen_telorder t set telorder_islock = 1
-  where t.id in (select id from cyrifen_telorder where telorder_statu in (2, 3) and telorder_iscallbak = 0 and telorder_islock = 0
+  update cyrifen_telorder t set telorder_islock = 1, telorder_editdate = now()
+  where t.id in (select id from cyrifen_telorder where telorder_statu in (2, 3) and telorder_iscallbak = 0
+    and (telorder_islock = 0 or telorder_editdate < now() - interval '1 minute')
     and telorder_callbackurl <> '' order by id limit 50 for update skip locked)
   returning t.*
 $$;

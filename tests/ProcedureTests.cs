@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ServiceLoops_HandEachOrderOutOnce_SuccessPaysRebateAndChannel()
+        public void ServiceLoops_HandEachOrderOutOnce_FailedCallbackAgainAfterAMinute_SuccessPaysRebateAndChannel()
         {
             string parent = u + "p", api = u.Substring(0, 12);
             User(u, 100m);
@@ -79,6 +79,10 @@ namespace Tests
 
             Assert.Equal(1, Call("cyrifen_TelOrderComplete", "id", id, "apino", "P1", "statu", 2, "memo", "ok\n"));
             Assert.Equal("2", mine("cyrifen_TelOrderGetCallBack")["telorder_statu"].ToString());
+            Assert.Null(mine("cyrifen_TelOrderGetCallBack"));
+            // its callback failed (not called back, still locked): handed out again a minute after the hand-out
+            Sql("update cyrifen_telorder set telorder_editdate=telorder_editdate-interval '61 seconds' where id=@id", "id", id);
+            Assert.NotNull(mine("cyrifen_TelOrderGetCallBack"));
             Assert.Null(mine("cyrifen_TelOrderGetCallBack"));
             Assert.Equal(0.3m, Lock(parent));
             Assert.Equal("51", Scalar("select telapi_money from cyrifen_telapi where telapi_code=@a", "a", api));
