@@ -188,7 +188,8 @@ namespace Tests
         {
             Sql("insert into cyrifen_user(user_code,user_moneylock) values(@u,5);insert into cyrifen_telapi(telapi_code,telapi_name) values(@u,'TA');insert into cyrifen_lifeapi(lifeapi_code,lifeapi_name) values(@u,'LA')", "u", u);
             int t = Order("tel", 10), l = Order("life", 20);
-            Assert.Equal(new[] { Done, Done, Done, Done, Failed }, new[] {
+            Assert.Equal(new[] { Done, Failed, Done, Done, Done, Failed }, new[] {
+                Ws("OrderWS.asmx/TelOrderUpdate", "{'statu':'3','id':'" + t + "'}"),
                 Ws("OrderWS.asmx/TelOrderUpdate", "{'statu':'3','id':'" + t + "'}"),
                 Ws("OrderWS.asmx/TelOrderChgApi", "{'telorder_api':'" + u + "','id':'" + t + "','priceinner':'9','fanli':'0.2','price':'10'}"),
                 Ws("OrderWS.asmx/LifeOrderUpdate", "{'statu':'3','id':'" + l + "'}"),

@@ -59,6 +59,7 @@ namespace Tests
             Assert.Equal(new object[] { u, u + ",x", "A,X", "移动", prov, city }, new[] { o["telorder_api"], o["telorder_apiall"], o["telorder_apiallname"], o["telorder_operators"], o["telorder_province"], o["telorder_city"] });
             Assert.Equal(new[] { 49.5m, 49m, 0m, 0.5m }, new[] { "price", "priceinner", "fanli", "lirun" }.Select(c => Convert.ToDecimal(o["telorder_" + c])));
             Assert.Equal(50.5m, Convert.ToDecimal(Row("select user_moneylock from cyrifen_user where user_code=@c", u)[0]));
+            Assert.Equal(49.5m, Convert.ToDecimal(Row("select ad_moneyfu from cyrifen_accountdetial where ad_account=49 and ad_user=@c and ad_usermount=50.5", u)[0]));
         }
 
         [Fact]

@@ -143,6 +143,7 @@ namespace Tests
             Pay("e138", no);
             Pay("e138", no);
             Assert.Equal(9.9m, Money(u));
+            Assert.Equal(9.95m, Convert.ToDecimal(DBHelper.ExecuteScalar("select bankapi_money from cyrifen_bankapi where bankapi_code='e138'")));
             Assert.Equal(1, Convert.ToInt32(DBHelper.ExecuteScalar("select count(*) from cyrifen_accountdetial where ad_order=@o and ad_user=@u", DBHelper.CreateParameter("o", no), DBHelper.CreateParameter("u", u))));
         }
 
