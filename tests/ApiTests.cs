@@ -101,7 +101,7 @@ namespace Tests
             Assert.Equal("011", Tel(u));
             Assert.Equal("012", Tel(u + "2", telno: "1000000"));
             Assert.Equal("005", Tel(u + "3", money: "30"));
-            Assert.Equal("007", Tel(u + "4", telno: "13"));
+            Assert.Equal("012", Tel(u + "4", telno: "13"));
             Sql("update cyrifen_user set user_moneyya=10 where user_code=@u", "u", u);
             Assert.Equal("006", Tel(u + "5"));
             Assert.Equal(50.5m, Convert.ToDecimal(Row("select user_moneylock from cyrifen_user where user_code=@c", u)[0]));
@@ -119,6 +119,25 @@ namespace Tests
             Assert.Equal(u + "p", o["telorder_parent"]);
             Sql("update cyrifen_telproduct set telproduct_price=45.9 where telproduct_user=@p", "p", u + "p");
             Assert.Equal("005", Tel(u + "2"));
+            Sql("update cyrifen_user set user_parent=@p where user_code=@u", "p", u + "gone", "u", u);
+            Assert.Equal("008", Tel(u + "3"));
+            Assert.Equal(0m, Convert.ToDecimal(Row("select telorder_fanli from cyrifen_telorder where telorder_serialno=@c", u + "3")[0]));
+        }
+
+        [Fact]
+        public void IpAllowList_EveryPageTakesOnlyWholeListedAddresses()
+        {
+            string q = "user=" + u + "&type=水费&province=" + prov, c = q + "&city=" + city;
+            string[] calls = { "/Tel/Default.aspx", "user=" + u + "&serialno=" + u + "&money=50&telno=" + tel + "&callbackurl=http://127.0.0.1/cb", "/Tel/Search.aspx", "user=" + u + "&serialno=" + u,
+                "/Tel/SearchMoneyLock.aspx", "user=" + u, "/Life/Default.aspx", "user=" + u + "&serialno=" + u + "&type=水费&province=" + prov + "&city=" + city + "&company=Co&money=50&userno=88&callbackurl=http://127.0.0.1/cb",
+                "/Life/Search.aspx", "user=" + u + "&serialno=" + u, "/Life/SearchMoneyLock.aspx", "user=" + u, "/Life/SearchProvince.aspx", "user=" + u + "&type=水费", "/Life/SearchCity.aspx", q,
+                "/Life/SearchCompany.aspx", c, "/Life/SearchQian.aspx", c + "&company=Co&userno=88", "/Search/LifeQian.aspx", c + "&company=Co&userno=88", "/Search/LifeCity.aspx", "user=" + u + "&province=" + prov + "&type=水费" };
+            foreach (string ips in new[] { "127.0.0.10,10.0.0.1", "10.0.0.1, 127.0.0.1" })
+            {
+                Sql("update cyrifen_user set user_ip=@i where user_code=@u", "i", ips, "u", u);
+                for (int i = 0; i < calls.Length; i += 2)
+                    Assert.Equal(calls[i] + (ips.StartsWith("127") ? " 003" : ""), calls[i] + (Api(calls[i], calls[i + 1]) == "003" ? " 003" : ""));
+            }
         }
 
         [Fact]

@@ -71,7 +71,7 @@ public partial class Life_SearchQian : System.Web.UI.Page
                 this.ApplicationInstance.CompleteRequest();
                 return;
             }
-            if (!Utils.IsEmpty(dr["user_ip"].ToString()) && !dr["user_ip"].ToString().Contains(Utils.GetClientIP()))
+            if (!Utils.IsEmpty(dr["user_ip"].ToString()) && Array.IndexOf(dr["user_ip"].ToString().Split(',', ';', '|', ' ', '\r', '\n'), Utils.GetClientIP()) < 0)
             {
                 Log.WriteSysLog("Temp/LifeSearchQian", "003 IP未被授权\t" + sendstr);
                 this.Response.Write("003");
@@ -101,7 +101,7 @@ public partial class Life_SearchQian : System.Web.UI.Page
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.LoadXml(tempstr);
 
-                string result = "<?xml version=\"1.0\" encoding=\"utf-8\"?><root>" + "<username>" + xmlDoc.SelectSingleNode("/root/username").InnerText.Trim() + "</username>" + "<money>" + xmlDoc.SelectSingleNode("/root/money").InnerText.Trim() + "</money></root>";
+                string result = "<?xml version=\"1.0\" encoding=\"utf-8\"?><root>" + "<username>" + System.Security.SecurityElement.Escape(xmlDoc.SelectSingleNode("/root/username").InnerText.Trim()) + "</username>" + "<money>" + xmlDoc.SelectSingleNode("/root/money").InnerText.Trim() + "</money></root>";
                 this.Response.Write(result);
                 this.ApplicationInstance.CompleteRequest();
                 return;

@@ -88,7 +88,7 @@ public partial class Search_LifeQian : System.Web.UI.Page
             }
 
             // 用户IP
-            if (!Utils.IsEmpty(dataUser["user_ip"].ToString()) && !dataUser["user_ip"].ToString().Contains(Utils.GetClientIP()))
+            if (!Utils.IsEmpty(dataUser["user_ip"].ToString()) && Array.IndexOf(dataUser["user_ip"].ToString().Split(',', ';', '|', ' ', '\r', '\n'), Utils.GetClientIP()) < 0)
             {
                 Log.WriteSysLog("Temp/Search/LifeQian", "003 IP未被授权\t" + qian);
                 Response.Write("003");
@@ -119,7 +119,7 @@ public partial class Search_LifeQian : System.Web.UI.Page
             {
                 string[] userparam = backResult.Split('|');
                 string backXML = "<?xml version=\"1.0\" encoding=\"utf-8\"?><root>" +
-                    "<username>" + userparam[1] + "</username>" +
+                    "<username>" + System.Security.SecurityElement.Escape(userparam[1]) + "</username>" +
                     "<money>" + userparam[2] + "</money>" +
                     "</root>";
                 Response.Write(backXML);
