@@ -66,8 +66,8 @@ public class GoPay
         string bankCode = Parameter["bank"];                    // * 银行代码
         string userType = "1";                      // * 用户类型
         string key = Parameter["apikey"];			// * 商户秘钥
-        string gopayServerTime = "";                // * 服务器时间
-        GetGopayServerTime();
+        string gopayServerTime = GetGopayServerTime();  // * 服务器时间
+        if (gopayServerTime.StartsWith("错误：")) gopayServerTime = "";
         string signValue;                           // 签名值(直接连接在URL中回传)
         // The signed text is each field written as name=[value], run together with no separator,
         // with the key last inside VerficationCode=[...]. An example is
@@ -150,16 +150,18 @@ public class GoPay
         {
             HttpWebRequest myReq = (HttpWebRequest)HttpWebRequest.Create(strUrl);
             myReq.Timeout = timeout;
-            HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
-            Stream myStream = HttpWResp.GetResponseStream();
-            StreamReader sr = new StreamReader(myStream, Encoding.Default);
-            StringBuilder strBuilder = new StringBuilder();
-            while (-1 != sr.Peek())
+            using (HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse())
+            using (Stream myStream = HttpWResp.GetResponseStream())
+            using (StreamReader sr = new StreamReader(myStream, Encoding.Default))
             {
-                strBuilder.Append(sr.ReadLine());
-            }
+                StringBuilder strBuilder = new StringBuilder();
+                while (-1 != sr.Peek())
+                {
+                    strBuilder.Append(sr.ReadLine());
+                }
 
-            strResult = strBuilder.ToString();
+                strResult = strBuilder.ToString();
+            }
         }
         catch (Exception exp)
         {

@@ -54,9 +54,10 @@ public partial class Bank_e138_CallBackUrl : System.Web.UI.Page
                 DBHelper.CreateParameter("@bankorder_apino",""),
             };
                         DBHelper.ExecuteScalar("cyrifen_BankOrderComplete", pas);
+                        bankorder_statu = "2";
                     }
                 }
-                string toSign = string.Format("serialno={0}&user={1}&money={2}&statu={3}&attach={4}", bankorder_serialno, bankorder_user, bankorder_money, Status, bankorder_attach);
+                string toSign = string.Format("serialno={0}&user={1}&money={2}&statu={3}&attach={4}", bankorder_serialno, bankorder_user, bankorder_money, bankorder_statu, bankorder_attach);
                 string sign = AES.MD5(toSign + "&key=" + userKey).ToLower();
                 NetHelper hp = new NetHelper();
                 hp.Url = bankorder_callbackurl;
