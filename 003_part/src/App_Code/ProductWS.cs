@@ -120,6 +120,7 @@ public class ProductWS :System.Web.Services.WebService
     {
         if (!Code.IsLogin)
             return 0;
+        DALHelp.CheckSql("cyrifen_lifeproduct", where);
         string myCommandText = "update cyrifen_lifeproduct set lifeproduct_api=@lifeproduct_api " + where;
         paraInfo.Add("lifeproduct_api", api);
         return DBHelper.ExecuteNonQuery(myCommandText, DBHelper.CreateParameters(paraInfo));
@@ -131,6 +132,7 @@ public class ProductWS :System.Web.Services.WebService
     {
         if (!Code.IsLogin)
             return 0;
+        DALHelp.CheckSql("cyrifen_lifeproduct", where);
         string myCommandText = "update cyrifen_lifeproduct set lifeproduct_isok=@lifeproduct_isok " + where;
         paraInfo.Add("lifeproduct_isok", isok);
         return DBHelper.ExecuteNonQuery(myCommandText, DBHelper.CreateParameters(paraInfo));

@@ -23,6 +23,7 @@ namespace CyriFen
 
         public void PageSelectBy(string where, Dictionary<string, object> paraInfo, string abiao, string ziduanStr, string orderStr, List<string> sumList)
         {
+            DALHelp.CheckSql(abiao, where, ziduanStr, orderStr, sumList == null ? "" : string.Join(",", sumList));
             string from = " from " + abiao + " " + where;
             RowCount = Convert.ToInt32(DBHelper.ExecuteScalar("select count(*)" + from, DBHelper.CreateParameters(paraInfo)));
             PageCount = PageSize > 0 ? (RowCount + PageSize - 1) / PageSize : 0;

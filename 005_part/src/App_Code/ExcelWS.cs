@@ -28,6 +28,7 @@ public class ExcelWS : System.Web.Services.WebService
         {
             return;
         }
+        DALHelp.CheckSql(abiao, where, ziduanStr, orderStr);
         string s = "select " + ziduanStr + " from " + abiao + " " + where + " " + orderStr;
         System.Data.DataTable dtOrder = DBHelper.ExecuteReader(s, DBHelper.CreateParameters(paraInfo));
         List<string> headerNames = new List<string>();
