@@ -86,6 +86,10 @@ namespace Tests
             var c = new[] { Login(u, "pw" + u, out bodies[0], "-"), Login(u, "bad", out bodies[1]), Login(x, "pw" + x, out bodies[2]) };
             Assert.Equal(new[] { "验证码输入错误！", "登陆名或密码错误！", "帐号没有审核！" }, bodies.Select(b => Regex.Match(b, "alert\\('(.*?)'\\)").Groups[1].Value));
             Assert.All(c, k => Assert.Null(k.GetCookies(new Uri(Support.Admin))["cyrifen_login_id"]));
+            // a drawn code serves one login: posted again it is refused, and so is an empty code with no picture drawn
+            string form = "login_code=" + u + "&login_pass=pw" + u + "&checkcode=", code = AES.DESDecrypt(HttpUtility.UrlDecode(cc.GetCookies(new Uri(Support.Admin))["checkcode"].Value));
+            Assert.Contains("验证码输入错误！", Support.Post(Support.Admin + "/Default.aspx", form + code.ToLower(), cc));
+            Assert.Contains("验证码输入错误！", Support.Post(Support.Admin + "/Default.aspx", form, new CookieContainer()));
         }
 
         [Fact]
@@ -112,6 +116,13 @@ namespace Tests
                 Ws("ProductWS.asmx/BankProductDeletes", "{'user':'" + u + "'}", none),
                 Ws("SendMsgWS.asmx/GetSystemMsg", "{}", none),
                 Ws("SendMsgWS.asmx/BankOrderSendMsg", "{'id':'1'}", none) });
+            Assert.Equal("{\"d\":0}", Ws("WSHelp.asmx/CreateOrder", "{'abiao':'cyrifen_login','orderName':'id'}", none));
+            // a login cookie and session entry written through WSHelp, not by the login, let nobody in
+            string staff = One("select id from cyrifen_login where login_code=@c", u);
+            Ws("WSHelp.asmx/SetCookie", "{'key':'cyrifen_login_id','value':'" + staff + "'}", none);
+            Ws("WSHelp.asmx/SetSession", "{'key':'cyrifen_login_id','value':'" + staff + "'}", none);
+            Assert.StartsWith("REDIRECT /Default.aspx", Support.Get(Support.Admin + "/Main/Main.aspx", none));
+            Assert.Equal("{\"d\":[]}", Ws("WSHelp.asmx/SelectAll", "{'abiao':'cyrifen_login','orderStr':'','ziduanStr':'*'}", none));
             Assert.Equal("0|0|1", One("select max(telorder_islock)||'|'||(select count(*) from cyrifen_accountdetial where ad_account=@a)||'|'||(select count(*) from cyrifen_user where user_code=@c) from cyrifen_telorder where telorder_user=@c", u, acc));
         }
 

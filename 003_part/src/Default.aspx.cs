@@ -19,8 +19,10 @@ public partial class _Default : System.Web.UI.Page
             string code = Request.Form["login_code"];
             string pass = Request.Form["login_pass"];
             string yzm = Request.Form["checkcode"];
+            string check = Utils.GetCookie("checkcode"), issued = Utils.GetSession("checkcode") as string;
+            Utils.SetSession("checkcode", null);
 
-            if (yzm.ToLower() != AES.DESDecrypt(Utils.GetCookie("checkcode")).Trim().ToLower())
+            if (check == null || check != issued || (yzm ?? "").ToLower() != AES.DESDecrypt(check).Trim().ToLower())
             {
                 Response.Write("<script language='javascript'>alert('验证码输入错误！');window.history.go(-1)</script>");
                 Response.End();
@@ -50,6 +52,7 @@ public partial class _Default : System.Web.UI.Page
                 
                 Utils.SetCookie("cyrifen_login_id", dic["id"].ToString(), 600);
                 Utils.SetCookie("cyrifen_login_name", dic["login_name"].ToString(), 600);
+                Utils.SetSession("cyrifen_login_id", dic["id"].ToString());
 
 
                 Response.Redirect("Main/Main.aspx");

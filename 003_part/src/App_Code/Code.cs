@@ -14,7 +14,7 @@ public class Code
     {
         get
         {
-            if ((Utils.GetCookie("cyrifen_login_id") ?? "") == "")
+            if ((Utils.GetCookie("cyrifen_login_id") ?? "") == "" || Utils.GetCookie("cyrifen_login_id") != Utils.GetSession("cyrifen_login_id") as string)
             {
                 return false;
             }

@@ -22,7 +22,7 @@ public class ManagerBase : System.Web.UI.Page
     {
         this.login_id = CyriFen.Utils.GetCookie("cyrifen_login_id") ?? "";
         this.login_name = CyriFen.Utils.GetCookie("cyrifen_login_name");
-        if (login_id == "")
+        if (!Code.IsLogin)
         {
             Response.Redirect("../Default.aspx", true);
             return;

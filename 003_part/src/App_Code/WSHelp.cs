@@ -36,6 +36,8 @@ public class WSHelp : System.Web.Services.WebService
     [System.Web.Services.WebMethod(EnableSession = true)]
     public void SetSession(string key, string value)
     {
+        if (!Code.IsLogin || key == "cyrifen_login_id" || key == "checkcode")
+            return;
         Utils.SetSession(key, value);
     }
 
@@ -78,9 +80,11 @@ public class WSHelp : System.Web.Services.WebService
     }
 
     //生成订单编号
-    [System.Web.Services.WebMethod]
+    [System.Web.Services.WebMethod(EnableSession = true)]
     public int CreateOrder(string abiao, string orderName)
     {
+        if (!Code.IsLogin)
+            return 0;
         return DALHelp.CreateOrder(abiao, orderName);
     }
 

@@ -10,6 +10,7 @@ public partial class Main_Exit : System.Web.UI.Page
     {
         CyriFen.Utils.SetCookie("cyrifen_login_id", null);
         CyriFen.Utils.SetCookie("cyrifen_login_name", null);
+        CyriFen.Utils.SetSession("cyrifen_login_id", null);
         Response.Redirect("../Default.aspx", false);
     }
 }
