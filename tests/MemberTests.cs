@@ -69,6 +69,12 @@ namespace Tests
             Sql("update cyrifen_user set user_isok=0 where user_code=@u", "u", u);
             Assert.Contains("帐号没有审核", Login());
             Assert.Empty(c.GetCookies(new Uri(Support.Member)).Cast<Cookie>().Where(k => k.Name == "cyrifen_user_code"));
+            // a drawn code serves one login: posted again it is refused, and so is an empty code with no picture drawn
+            Sql("update cyrifen_user set user_isok=1 where user_code=@u", "u", u);
+            Assert.StartsWith("REDIRECT", Login());
+            string form = "tbName=" + u + "&tbPass=pw&tbChkCode=";
+            Assert.Contains("验证码输入错误", Support.Post(Support.Member + "/Default.aspx", form + AES.DESDecrypt(c.GetCookies(new Uri(Support.Member))["checkcode"].Value), c));
+            Assert.Contains("验证码输入错误", Support.Post(Support.Member + "/Default.aspx", form, new CookieContainer()));
         }
 
         [Fact]
@@ -88,6 +94,12 @@ namespace Tests
             Assert.Equal("{\"d\":\"\"}", Ws("/OrderWS.asmx/showPrice", "{\"telorder_user\":\"" + u + "\",\"telorder_operators\":\"移动\",\"telorder_province\":\"" + prov + "\",\"telorder_money\":\"50\"}", c));
             Assert.Contains("\"ReturnStr\":\"提交失败\"", Order());
             Assert.Equal("0", Scalar("select count(*) from cyrifen_telorder where telorder_user=@c", u));
+            Assert.Equal("{\"d\":0}", Ws("/WSHelp.asmx/CreateOrder", "{\"abiao\":\"cyrifen_user\",\"orderName\":\"id\"}", c));
+            // a login cookie and session entry written through WSHelp, not by the login, let nobody in
+            Ws("/WSHelp.asmx/SetCookie", "{\"key\":\"cyrifen_user_code\",\"value\":\"" + u + "\"}", c);
+            Ws("/WSHelp.asmx/SetSession", "{\"key\":\"cyrifen_user_code\",\"value\":\"" + u + "\"}", c);
+            Assert.StartsWith("REDIRECT /Default.aspx", Support.Get(Support.Member + "/Member/Money/TiXianList.aspx", c));
+            Assert.Equal("{\"d\":[]}", Ws("/WSHelp.asmx/SelectAll", "{\"abiao\":\"cyrifen_user\",\"orderStr\":\"\",\"ziduanStr\":\"user_code\"}", c));
             Login();
             string xls = Export("DetialList", new CookieContainer());
             Assert.StartsWith("REDIRECT /Default.aspx", xls);
@@ -131,6 +143,7 @@ namespace Tests
             string q = "{\"telorder_user\":\"" + u + "\",\"telorder_operators\":\"移动\",\"telorder_province\":\"" + prov + "\",\"telorder_money\":\"";
             Assert.Equal("{\"d\":\"49.50\"}", Ws("/OrderWS.asmx/showPrice", q + "50\"}", c));
             Assert.Equal("{\"d\":\"\"}", Ws("/OrderWS.asmx/showPrice", q + "30\"}", c));
+            Assert.Equal("{\"d\":\"\"}", Ws("/OrderWS.asmx/showPrice", q.Replace(u + "\",\"telorder_operators", "none\",\"telorder_operators") + "50\"}", c));
         }
 
         [Fact]
@@ -141,6 +154,10 @@ namespace Tests
             DataRow o = DBHelper.ExecuteReader("select * from cyrifen_telorder where telorder_user=@c", true, DBHelper.CreateParameter("c", u));
             Assert.Equal(new object[] { u, "13900000001", 49.5m, 49m, 0.5m }, new object[] { o["telorder_api"], o["telorder_telno"], o["telorder_price"], o["telorder_priceinner"], o["telorder_lirun"] });
             Assert.Equal("50.5", Scalar("select user_moneylock from cyrifen_user where user_code=@c", u));
+            // a parent account that no longer exists gives no rebate
+            Sql("update cyrifen_user set user_parent='gone' where user_code=@u", "u", u);
+            Assert.Contains("\"ReturnBool\":true", Order());
+            Assert.Equal("0", Scalar("select max(telorder_fanli)::int from cyrifen_telorder where telorder_user=@c", u));
         }
 
         [Fact]
@@ -176,10 +193,12 @@ namespace Tests
         public void LifeOrderAdd_PlacesOrder_PricedPerUnit()
         {
             Login();
-            string d = Ws("/OrderWS.asmx/LifeOrderAdd", "{\"paraInfo\":{\"lifeorder_user\":\"" + u + "\",\"lifeorder_type\":\"水费\",\"lifeorder_province\":\"" + prov + "\",\"lifeorder_city\":\"" + city + "\",\"lifeorder_company\":\"Co\",\"lifeorder_userno\":\"88\",\"lifeorder_money\":\"50\",\"lifeorder_api\":\"" + u + "\"},\"user_paypass\":\"pay\"}", c);
-            Assert.Contains("\"ReturnBool\":true", d);
+            string json = "{\"paraInfo\":{\"lifeorder_user\":\"" + u + "\",\"lifeorder_type\":\"水费\",\"lifeorder_province\":\"" + prov + "\",\"lifeorder_city\":\"" + city + "\",\"lifeorder_company\":\"Co\",\"lifeorder_userno\":\"88\",\"lifeorder_money\":\"50\",\"lifeorder_api\":\"" + u + "\"},\"user_paypass\":\"pay\"}";
+            Assert.Contains("\"ReturnBool\":true", Ws("/OrderWS.asmx/LifeOrderAdd", json, c));
             Assert.Equal(49.5m, Convert.ToDecimal(Scalar("select lifeorder_price from cyrifen_lifeorder where lifeorder_user=@c", u)));
             Assert.Equal("50.50", Scalar("select user_moneylock from cyrifen_user where user_code=@c", u));
+            Assert.Contains("缴费通道关闭", Ws("/OrderWS.asmx/LifeOrderAdd", json.Replace("api\":\"" + u, "api\":\"none").Replace("\"50\"", "\"10\""), c));
+            Assert.Equal("1", Scalar("select count(*) from cyrifen_lifeorder where lifeorder_user=@c", u));
         }
 
         [Fact]
@@ -200,8 +219,10 @@ namespace Tests
             l.Start();
             var got = l.GetContextAsync().ContinueWith(t => { string b = new StreamReader(t.Result.Request.InputStream).ReadToEnd(); t.Result.Response.Close(); return b; });
             Sql("insert into cyrifen_bankorder(bankorder_serialno,bankorder_user,bankorder_money,bankorder_statu,bankorder_attach,bankorder_callbackurl) values(@u,@u,10,2,'at',@b)", "u", u, "b", "http://127.0.0.1:" + port + "/n");
+            Sql("insert into cyrifen_bankorder(bankorder_serialno,bankorder_user,bankorder_callbackurl) values(@u,'other',@b)", "u", u + "o", "b", "http://127.0.0.1:" + port + "/n");
             Login();
             string id = Scalar("select id from cyrifen_bankorder where bankorder_serialno=@c", u);
+            Assert.Contains("\"ReturnStr\":\"回调失败\"", Ws("/SendMsgWS.asmx/BankOrderSendMsg", "{\"id\":\"" + Scalar("select id from cyrifen_bankorder where bankorder_serialno=@c", u + "o") + "\"}", c));
             Assert.Contains("\"ReturnBool\":true", Ws("/SendMsgWS.asmx/BankOrderSendMsg", "{\"id\":\"" + id + "\"}", c));
             Assert.True(got.Wait(30000));
             l.Stop();

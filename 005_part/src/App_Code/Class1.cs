@@ -33,6 +33,10 @@ public class OrderWS : System.Web.Services.WebService
         var sParams = new System.Data.IDbDataParameter[1];
         sParams[0] = DBHelper.CreateParameter("user_code", telorder_user);
         DataRow row = DBHelper.ExecuteReader(s, true, sParams);
+        if (row == null)
+        {
+            return "";
+        }
         s = "select top 1 telproduct_api,telproduct_price,telproduct_isokgo from cyrifen_telproduct where telproduct_user=@telproduct_user and telproduct_operators=@telproduct_operators and telproduct_province=@telproduct_province and telproduct_money=@telproduct_money and telproduct_isok=1";
         sParams = new System.Data.IDbDataParameter[4];
         sParams[0] = DBHelper.CreateParameter("telproduct_user", row["user_telmodel"].ToString());
@@ -167,11 +171,11 @@ public class OrderWS : System.Web.Services.WebService
             DataRow ProductRow2 = DBHelper.ExecuteReader(s, true, sParams);
             s = "select top 1 telproduct_price from cyrifen_telproduct where telproduct_user=@telproduct_user and telproduct_operators=@telproduct_operators and telproduct_province=@telproduct_province and telproduct_money=@telproduct_money";
             sParams = new System.Data.IDbDataParameter[4];
-            sParams[0] = DBHelper.CreateParameter("telproduct_user", ProductRow2["user_telmodel"].ToString());
+            sParams[0] = DBHelper.CreateParameter("telproduct_user", ProductRow2 == null ? "" : ProductRow2["user_telmodel"].ToString());
             sParams[1] = DBHelper.CreateParameter("telproduct_operators", operators);
             sParams[2] = DBHelper.CreateParameter("telproduct_province", province);
             sParams[3] = DBHelper.CreateParameter("telproduct_money", money);
-            DataRow ParentProductRow = DBHelper.ExecuteReader(s, true, sParams);
+            DataRow ParentProductRow = ProductRow2 == null ? null : DBHelper.ExecuteReader(s, true, sParams);
             if (ParentProductRow != null)
             {
                 parentPrice = Convert.ToDecimal(ParentProductRow["telproduct_price"]);
@@ -290,7 +294,13 @@ public class OrderWS : System.Web.Services.WebService
         s = "select lifeapi_price from cyrifen_lifeapi where lifeapi_code=@lifeapi_code";
         sParams = new System.Data.IDbDataParameter[1];
         sParams[0] = DBHelper.CreateParameter("lifeapi_code", paraInfo["lifeorder_api"].ToString());
-        decimal innerPrice = Convert.ToDecimal(DBHelper.ExecuteScalar(s, sParams));
+        string lifeapiPrice = DBHelper.ExecuteScalar(s, sParams);
+        if (lifeapiPrice == null)
+        {
+            model.ReturnStr = "缴费通道关闭";
+            return model;
+        }
+        decimal innerPrice = Convert.ToDecimal(lifeapiPrice);
         decimal parentPrice = price;
         if (!Utils.IsEmpty(parent))
         {
@@ -333,7 +343,7 @@ public class Code
     {
         get
         {
-            if ((Utils.GetCookie("cyrifen_user_code") ?? "") == "")
+            if ((Utils.GetCookie("cyrifen_user_code") ?? "") == "" || Utils.GetCookie("cyrifen_user_code") != Utils.GetSession("cyrifen_user_code") as string)
             {
                 return false;
             }

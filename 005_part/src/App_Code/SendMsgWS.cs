@@ -33,7 +33,7 @@ public class SendMsgWS : System.Web.Services.WebService
         var sParams = new System.Data.IDbDataParameter[1];
         sParams[0] = DBHelper.CreateParameter("@id", id);
         DataRow ItemRow = DBHelper.ExecuteReader(s, true, sParams);
-        if (ItemRow != null)
+        if (ItemRow != null && ItemRow["bankorder_user"].ToString() == Utils.GetCookie("cyrifen_user_code"))
         {
             if (ItemRow["bankorder_callbackurl"].ToString() == "")
             {
@@ -52,6 +52,10 @@ public class SendMsgWS : System.Web.Services.WebService
                     DBHelper.CreateParameter("@user_code", user)
             };
             DataRow UserRow = DBHelper.ExecuteReader(sql, true, parameters);
+            if (UserRow == null)
+            {
+                return model;
+            }
             string key = UserRow["user_key"].ToString();
             string signParam = "serialno={0}&user={1}&money={2}&statu={3}&attach={4}";
             signParam = string.Format(signParam, serialno, user, money, statu, attach);

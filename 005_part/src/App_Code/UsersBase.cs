@@ -19,7 +19,7 @@ public class UsersBase : System.Web.UI.Page
         user_code = Utils.GetCookie("cyrifen_user_code") ?? "";
         user_name = Utils.GetCookie("cyrifen_user_name");
         user_id = Utils.GetCookie("cyrifen_user_id");
-        if (user_code == "")
+        if (!Code.IsLogin)
         {
             Response.Redirect("../../Default.aspx", true);
             return;

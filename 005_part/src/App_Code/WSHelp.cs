@@ -42,6 +42,10 @@ public class WSHelp : System.Web.Services.WebService
     [WebMethod(EnableSession = true)]
     public void SetSession(string key, string value)
     {
+        if (!Code.IsLogin || key == "cyrifen_user_code" || key == "checkcode")
+        {
+            return;
+        }
         Utils.SetSession(key, value);
     }
    
@@ -106,9 +110,13 @@ public class WSHelp : System.Web.Services.WebService
 
     /// <param name="abiao">表名</param>
     /// <param name="orderName">排序字段</param>
-    [WebMethod]
+    [WebMethod(EnableSession = true)]
     public int CreateOrder(string abiao, string orderName)
     {
+        if (!Code.IsLogin)
+        {
+            return 0;
+        }
         return DALHelp.CreateOrder(abiao, orderName);
     }
 

@@ -15,6 +15,7 @@ public partial class Member_Main_Exit : System.Web.UI.Page
         Utils.SetCookie("cyrifen_user_code", null);
         Utils.SetCookie("cyrifen_user_name", null);
         Utils.SetCookie("cyrifen_user_id", null);
+        Utils.SetSession("cyrifen_user_code", null);
 
         // Passing false lets the request finish without ending the thread mid-response.
         Response.Redirect("../../Default.aspx", false);
