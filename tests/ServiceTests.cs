@@ -76,6 +76,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Jiaofeitong_LogsInAgainWithTheChannelsAccount_OpenSessionStaysOpen()
+        {
+            TelApi api = Api("jiaofeitong", "127.0.0.1:8090", "");
+            Send.jiaofeitong(Order("jiaofeitong"), api);
+            typeof(Send).Assembly.GetType("TelOrderAuto.JFT").GetProperty("IsLogin").SetValue(null, false);
+            TelOrder o = Order("jiaofeitong");
+            Send.jiaofeitong(o, api);
+            Assert.Equal("1", Row(o)["telorder_statu"].ToString());
+            Assert.True(WinAPI.Open("127.0.0.1", 8090, "agent1", "k"));
+            Assert.True(WinAPI.Open("127.0.0.1", 8090, "agent1", "k"));
+        }
+
+        [Fact]
         public void Send_BadSignatureRefusedByProvider_EndsOrder()
         {
             TelApi api = Api("vmapay", Support.StandIn + "/vmapay/send", Support.StandIn + "/vmapay/query");

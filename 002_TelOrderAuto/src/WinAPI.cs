@@ -42,7 +42,7 @@ public class WinAPI
     /// <returns>true:成功；false:失败</returns>
     public static bool Open(string aServerIP, int aPort, string aLoginName, string aLoginPW)
     {
-        bool returnvalue = false;
+        bool returnvalue = AoLiIsLogin;
         if (AoLiIsRun == false)
         {
             int initnetres = InitNet(aServerIP, aPort);

@@ -41,7 +41,7 @@ namespace TelOrderAuto {
         }
 
         public void Login() {
-            string user = api.user;
+            string user = api.GetTelApi("jiaofeitong").user;
 
             string key = api.key;
 

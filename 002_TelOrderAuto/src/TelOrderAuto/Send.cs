@@ -546,7 +546,7 @@ namespace TelOrderAuto
                 // order, with the raw reply as its message.
                 if (strReturn.Contains("Errorcode"))
                 {
-                    System.Collections.Specialized.NameValueCollection query = System.Web.HttpUtility.ParseQueryString(strReturn);
+                    System.Collections.Specialized.NameValueCollection query = System.Web.HttpUtility.ParseQueryString(strReturn, Encoding.GetEncoding("GB2312"));
                     errCode = query["Errorcode"];
                     errMsg = query["Errormsg"];
 
