@@ -45,8 +45,9 @@ public partial class CreateImage : System.Web.UI.Page
                 strNum = strNum + c.ToString();
             }
         }
-        Utils.SetCookie("checkcode", AES.DESEncrypt(strNum.ToUpper()), 2);
-        Utils.SetSession("checkcode", AES.DESEncrypt(strNum.ToUpper()));
+        string check = AES.DESEncrypt(strNum.ToUpper());
+        Utils.SetCookie("checkcode", check, 2);
+        Utils.SetSession("checkcode", check);
         return strNum;
     }
     /// <summary>

@@ -40,8 +40,9 @@ public partial class CreateImage : System.Web.UI.Page
             }
             RndCode = RndCode + code;
         }
-        Utils.SetCookie("checkcode", AES.DESEncrypt(RndCode.ToUpper()), 2);
-        Utils.SetSession("checkcode", AES.DESEncrypt(RndCode.ToUpper()));
+        string check = AES.DESEncrypt(RndCode.ToUpper());
+        Utils.SetCookie("checkcode", check, 2);
+        Utils.SetSession("checkcode", check);
         return RndCode;
     }
 

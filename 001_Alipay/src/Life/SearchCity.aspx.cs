@@ -67,7 +67,7 @@ public partial class Life_SearchCity : System.Web.UI.Page
                 this.ApplicationInstance.CompleteRequest();
                 return;
             }
-            if (!Utils.IsEmpty(dr["user_ip"].ToString()) && Array.IndexOf(dr["user_ip"].ToString().Split(',', ';', '|', ' ', '\r', '\n'), Utils.GetClientIP()) < 0)
+            if (!Utils.IsEmpty(dr["user_ip"].ToString()) && !Utils.IsClientIPIn(dr["user_ip"].ToString()))
             {
                 Log.WriteSysLog("Temp/LifeSearchCity", "003 IP未被授权\t" + sendstr);
                 this.Response.Write("003");

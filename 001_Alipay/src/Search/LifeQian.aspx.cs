@@ -88,7 +88,7 @@ public partial class Search_LifeQian : System.Web.UI.Page
             }
 
             // 用户IP
-            if (!Utils.IsEmpty(dataUser["user_ip"].ToString()) && Array.IndexOf(dataUser["user_ip"].ToString().Split(',', ';', '|', ' ', '\r', '\n'), Utils.GetClientIP()) < 0)
+            if (!Utils.IsEmpty(dataUser["user_ip"].ToString()) && !Utils.IsClientIPIn(dataUser["user_ip"].ToString()))
             {
                 Log.WriteSysLog("Temp/Search/LifeQian", "003 IP未被授权\t" + qian);
                 Response.Write("003");

@@ -81,7 +81,7 @@ public partial class Tel_Search : System.Web.UI.Page
             #endregion
 
             #region 验证IP
-            if (!Utils.IsEmpty(drUser["user_ip"].ToString()) && Array.IndexOf(drUser["user_ip"].ToString().Split(',', ';', '|', ' ', '\r', '\n'), Utils.GetClientIP()) < 0)
+            if (!Utils.IsEmpty(drUser["user_ip"].ToString()) && !Utils.IsClientIPIn(drUser["user_ip"].ToString()))
             {
                 Log.WriteSysLog("Temp/TelSearch", "003 IP未被授权\t" + paraString);
                 Response.Write("003");

@@ -62,6 +62,12 @@ namespace CyriFen
             return Request.UserHostAddress;
         }
 
+        /// <summary>Whether the client's address stands whole in the list (addresses apart by , ; | space or new line).</summary>
+        public static bool IsClientIPIn(string list)
+        {
+            return Array.IndexOf(list.Split(',', ';', '|', ' ', '\r', '\n'), GetClientIP()) >= 0;
+        }
+
         public static string GetServerIP()
         {
             return Request.ServerVariables["LOCAL_ADDR"];
