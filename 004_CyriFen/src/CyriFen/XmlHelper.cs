@@ -644,7 +644,7 @@ namespace CyriFen
         /// <returns></returns>
         public static bool updateXml(string XmlPath, Dictionary<string, string> arr)
         {
-            bool flag = false;
+            bool saved = false;
             try
             {
                 XmlDocument xmldoc = new XmlDocument();
@@ -666,13 +666,13 @@ namespace CyriFen
                     }
                 }
                 xmldoc.Save(XmlPath);
-                flag = true;
+                saved = true;
             }
             catch (Exception ex)
             {
                 Err.ErrString = ex.ToString();
             }
-            return flag;
+            return saved;
         }
 
         /// <summary>
@@ -685,7 +685,7 @@ namespace CyriFen
         /// <returns></returns>
         public static bool updateXml(string XmlPath, string XPath, Dictionary<string, string> Key, bool IsNodes)
         {
-            bool flag = false;
+            bool saved = false;
             try
             {
                 string xmlpath = Utils.GetMapPath(XmlPath);
@@ -734,13 +734,13 @@ namespace CyriFen
                 }
                 // Saved and reported as true even when XPath matched no node.
                 xmldoc.Save(xmlpath);
-                flag = true;
+                saved = true;
             }
             catch (Exception es)
             {
                 Err.ErrString = es.ToString();
             }
-            return flag;
+            return saved;
         }
 
         #endregion
