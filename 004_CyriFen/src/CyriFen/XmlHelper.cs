@@ -573,10 +573,10 @@ namespace CyriFen
             try
             {
                 {
-                    string FileDir = Utils.GetMapPath(XmlPath);
+                    string xmlFile = Utils.GetMapPath(XmlPath);
                     // WriteXml needs the table's TableName, so an unnamed table throws and false
                     // is returned. The file is overwritten without a schema.
-                    tab.WriteXml(FileDir);
+                    tab.WriteXml(xmlFile);
                     return true;
                 }
             }
