@@ -654,15 +654,15 @@ namespace CyriFen
 
                 XmlElement root = xmldoc.DocumentElement;
 
-                foreach (KeyValuePair<string, string> key in arr)
+                foreach (KeyValuePair<string, string> entry in arr)
                 {
                     // Each key is an XPath relative to the document element, and keys that select
                     // nothing are skipped. Setting InnerText replaces all child nodes with a
                     // single text node.
-                    XmlElement xmlnode = (XmlElement)root.SelectSingleNode(key.Key);
+                    XmlElement xmlnode = (XmlElement)root.SelectSingleNode(entry.Key);
                     if (xmlnode != null)
                     {
-                        xmlnode.InnerText = key.Value;
+                        xmlnode.InnerText = entry.Value;
                     }
                 }
                 xmldoc.Save(XmlPath);
@@ -700,15 +700,15 @@ namespace CyriFen
                     if (IsNodes)
                     {
                         XmlNodeList childnodes = parentnode.ChildNodes;
-                        foreach (KeyValuePair<string, string> s in Key)
+                        foreach (KeyValuePair<string, string> entry in Key)
                         {
                             // Only direct children are searched, and only the first child with
                             // that name is set. Keys with no matching child are ignored.
                             foreach (XmlNode xmlnode in childnodes)
                             {
-                                if (xmlnode.Name == s.Key)
+                                if (xmlnode.Name == entry.Key)
                                 {
-                                    xmlnode.InnerText = s.Value;
+                                    xmlnode.InnerText = entry.Value;
                                     break;
                                 }
                             }
@@ -716,17 +716,17 @@ namespace CyriFen
                     }//如果Key是XML节点的属性
                     else
                     {
-                        foreach (KeyValuePair<string, string> s in Key)
+                        foreach (KeyValuePair<string, string> entry in Key)
                         {
                             // The key "Text" stands for the node's own text. Setting InnerText
                             // drops its child elements but keeps its attributes.
-                            if (s.Key == "Text")
+                            if (entry.Key == "Text")
                             {
-                                parentnode.InnerText = s.Value;
+                                parentnode.InnerText = entry.Value;
                             }
                             else
                             {
-                                ((XmlElement)parentnode).SetAttribute(s.Key, s.Value);
+                                ((XmlElement)parentnode).SetAttribute(entry.Key, entry.Value);
                             }
                         }
                     }
