@@ -168,14 +168,14 @@ public class OrderWS : System.Web.Services.WebService
             s = "select user_telmodel from cyrifen_user where user_code=@user_code";
             sParams = new System.Data.IDbDataParameter[1];
             sParams[0] = DBHelper.CreateParameter("user_code", parent);
-            DataRow ProductRow2 = DBHelper.ExecuteReader(s, true, sParams);
+            DataRow parentRow = DBHelper.ExecuteReader(s, true, sParams);
             s = "select top 1 telproduct_price from cyrifen_telproduct where telproduct_user=@telproduct_user and telproduct_operators=@telproduct_operators and telproduct_province=@telproduct_province and telproduct_money=@telproduct_money";
             sParams = new System.Data.IDbDataParameter[4];
-            sParams[0] = DBHelper.CreateParameter("telproduct_user", ProductRow2 == null ? "" : ProductRow2["user_telmodel"].ToString());
+            sParams[0] = DBHelper.CreateParameter("telproduct_user", parentRow == null ? "" : parentRow["user_telmodel"].ToString());
             sParams[1] = DBHelper.CreateParameter("telproduct_operators", operators);
             sParams[2] = DBHelper.CreateParameter("telproduct_province", province);
             sParams[3] = DBHelper.CreateParameter("telproduct_money", money);
-            DataRow ParentProductRow = ProductRow2 == null ? null : DBHelper.ExecuteReader(s, true, sParams);
+            DataRow ParentProductRow = parentRow == null ? null : DBHelper.ExecuteReader(s, true, sParams);
             if (ParentProductRow != null)
             {
                 parentPrice = Convert.ToDecimal(ParentProductRow["telproduct_price"]);
@@ -307,10 +307,10 @@ public class OrderWS : System.Web.Services.WebService
             s = "select user_lifeprice from cyrifen_user where user_code=@user_code";
             sParams = new System.Data.IDbDataParameter[1];
             sParams[0] = DBHelper.CreateParameter("user_code", parent);
-            DataRow ParentProductRow = DBHelper.ExecuteReader(s, true, sParams);
-            if (ParentProductRow != null)
+            DataRow parentRow = DBHelper.ExecuteReader(s, true, sParams);
+            if (parentRow != null)
             {
-                parentPrice = Convert.ToDecimal(ParentProductRow["user_lifeprice"]);
+                parentPrice = Convert.ToDecimal(parentRow["user_lifeprice"]);
             }
         }
         if (parentPrice - innerPrice < 0)
