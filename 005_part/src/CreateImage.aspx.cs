@@ -23,20 +23,20 @@ public partial class CreateImage : System.Web.UI.Page
     string RndNum()
     {
         string RndCode = string.Empty;
-        System.Security.Cryptography.RandomNumberGenerator red = System.Security.Cryptography.RandomNumberGenerator.Create();
+        System.Security.Cryptography.RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create();
         byte[] buffer = new byte[4];
         for (int i = 0; i < 4; i++)
         {
-            red.GetBytes(buffer);
-            int codetext = BitConverter.ToInt32(buffer, 0) & int.MaxValue;
+            rng.GetBytes(buffer);
+            int number = BitConverter.ToInt32(buffer, 0) & int.MaxValue;
             char code;
-            if (codetext % 2 == 0)
+            if (number % 2 == 0)
             {
-                code = (char)('0' + (char)(codetext / 2 % 10));
+                code = (char)('0' + (char)(number / 2 % 10));
             }
             else
             {
-                code = (char)('A' + (char)(codetext / 2 % 26));
+                code = (char)('A' + (char)(number / 2 % 26));
             }
             RndCode = RndCode + code;
         }
