@@ -32,11 +32,11 @@ public partial class CreateImage : System.Web.UI.Page
             char code;
             if (number % 2 == 0)
             {
-                code = (char)('0' + (char)(number / 2 % 10));
+                code = (char)('0' + number / 2 % 10);
             }
             else
             {
-                code = (char)('A' + (char)(number / 2 % 26));
+                code = (char)('A' + number / 2 % 26);
             }
             RndCode = RndCode + code;
         }
