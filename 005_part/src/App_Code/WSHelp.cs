@@ -90,9 +90,7 @@ public class WSHelp : System.Web.Services.WebService
     [WebMethod]
     public string CreateKey()
     {
-        Guid guid = Guid.NewGuid();
-        string strguid = guid.ToString();
-        return strguid.Replace("-", "");
+        return Guid.NewGuid().ToString().Replace("-", "");
     }
 
 
