@@ -70,10 +70,10 @@ public class SendMsgWS : System.Web.Services.WebService
             String money = dr["bankorder_money"].ToString();
             String statu = dr["bankorder_statu"].ToString();
             String attach = dr["bankorder_attach"].ToString();
-            DataRow users = DBHelper.ExecuteReader("select user_key from cyrifen_user where user_code=@user_code", true, DBHelper.CreateParameter("@user_code", user));
-            if (users == null)
+            DataRow userRow = DBHelper.ExecuteReader("select user_key from cyrifen_user where user_code=@user_code", true, DBHelper.CreateParameter("@user_code", user));
+            if (userRow == null)
                 return rm;
-            String key = users["user_key"].ToString();
+            String key = userRow["user_key"].ToString();
             string datapost = string.Format("serialno={0}&user={1}&money={2}&statu={3}&attach={4}", serialno, user, money, statu, attach);
             string signpost = CyriFen.AES.MD5(datapost + "&key=" + key).ToLower();
             NetHelper request = new NetHelper();
