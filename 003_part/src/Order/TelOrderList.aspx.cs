@@ -25,7 +25,7 @@ public partial class Order_TelOrderList : ManagerBase
     {
         // Holds only the WHERE conditions. Each one is appended with a leading " and ", so the
         // text starts as "1=1" and the pieces chain from it.
-        string strSql = "";
+        string whereStr = "";
         Dictionary<string, object> parms = new Dictionary<string, object>();
 
         string startdate = Request["startdate"];
@@ -36,41 +36,41 @@ public partial class Order_TelOrderList : ManagerBase
         string telorder_api = Request["telorder_api"];
         string telorder_operators=Request["telorder_operators"];
 
-        strSql += "1=1";
+        whereStr += "1=1";
         // Both dates are required. If either is missing, "1=2" makes the export return no rows
         // instead of the whole order table.
         if (!Utils.IsEmpty(startdate) && !Utils.IsEmpty(enddate))
         {
             // The end bound adds one day, so orders from the whole end date are included. With
             // enddate 2 it reaches midnight of day 3.
-            strSql += " and telorder_adddate>=@Strstart and telorder_adddate<=DATEADD(DAY,1,@Strend)";
+            whereStr += " and telorder_adddate>=@Strstart and telorder_adddate<=DATEADD(DAY,1,@Strend)";
             parms.Add("Strstart", startdate);
             parms.Add("Strend", enddate);
         }
         else
         {
-            strSql += " and 1=2";
+            whereStr += " and 1=2";
         }
         if (!Utils.IsEmpty(telorder_statu))
         {
-            strSql += " and telorder_statu=@Strstatu";
+            whereStr += " and telorder_statu=@Strstatu";
             parms.Add("Strstatu", telorder_statu);
         }
         if (!Utils.IsEmpty(telorder_api))
         {
-            strSql += " and telorder_api=@telapi";
+            whereStr += " and telorder_api=@telapi";
             parms.Add("telapi", telorder_api);
         }
         if (!Utils.IsEmpty(telorder_operators))
         {
-            strSql += " and telorder_operators=@operators";
+            whereStr += " and telorder_operators=@operators";
             parms.Add("operators", telorder_operators);
         }
         // The field name is put into the SQL text because a parameter can only carry a value. A
         // name that fails the identifier check falls back to "1=2", giving an empty export.
         if (!Utils.IsEmpty(keyword))
         {
-            strSql += IsSafeField(keyfield) ? " and " + keyfield + "=@StrNo" : " and 1=2";
+            whereStr += IsSafeField(keyfield) ? " and " + keyfield + "=@StrNo" : " and 1=2";
             parms.Add("StrNo", keyword);
         }
 
@@ -81,7 +81,7 @@ public partial class Order_TelOrderList : ManagerBase
         // out as NULL.
         Cols += "(case when telorder_statu=0 then '等待处理' when telorder_statu=-1 then '异常' when telorder_statu=1 then '处理中' when telorder_statu=2 then '处理成功' when telorder_statu=3 then '处理失败' when telorder_statu=4 then '部分退款' end) as statu";
 
-        string sql = "Select " + Cols + " from cyrifen_telorder left join cyrifen_telapi on telapi_code=telorder_api where " + strSql + " order by telorder_adddate desc";
+        string sql = "Select " + Cols + " from cyrifen_telorder left join cyrifen_telapi on telapi_code=telorder_api where " + whereStr + " order by telorder_adddate desc";
         DataTable dt = DBHelper.ExecuteReader(sql,DBHelper.CreateParameters(parms));
         // Must stay in step with MyTitle one for one. It also sets the sheet's column order, which
         // differs from the SELECT order.

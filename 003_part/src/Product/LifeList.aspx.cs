@@ -22,7 +22,7 @@ public partial class Product_LifeList : ManagerBase
     /// </summary>
     void DataToExecl()
     {
-        string strSql = "";
+        string whereStr = "";
         Dictionary<string, object> parms = new Dictionary<string, object>();
         string user = Request["user"];
         string lifeproduct_type = Request["lifeproduct_type"];
@@ -33,40 +33,40 @@ public partial class Product_LifeList : ManagerBase
         string keyword = Request["keyword"];
 
         // The agent filter is always present, so the WHERE clause never starts with " and ".
-        strSql += " lifeproduct_user=@lifeproduct_user and lifeproduct_isok=1";
+        whereStr += " lifeproduct_user=@lifeproduct_user and lifeproduct_isok=1";
         parms.Add("lifeproduct_user", user);
         if (!Utils.IsEmpty(lifeproduct_type))
         {
-            strSql += " and lifeproduct_type=@lifeproduct_type";
+            whereStr += " and lifeproduct_type=@lifeproduct_type";
             parms.Add("lifeproduct_type", lifeproduct_type);
         }
         if (!Utils.IsEmpty(lifeproduct_api))
         {
-            strSql += " and lifeproduct_api=@lifeproduct_api";
+            whereStr += " and lifeproduct_api=@lifeproduct_api";
             parms.Add("lifeproduct_api", lifeproduct_api);
         }
         if (!Utils.IsEmpty(lifeproduct_province))
         {
-            strSql += " and lifeproduct_province=@lifeproduct_province";
+            whereStr += " and lifeproduct_province=@lifeproduct_province";
             parms.Add("lifeproduct_province", lifeproduct_province);
         }
         if (!Utils.IsEmpty(lifeproduct_city))
         {
-            strSql += " and lifeproduct_city=@lifeproduct_city";
+            whereStr += " and lifeproduct_city=@lifeproduct_city";
             parms.Add("lifeproduct_city", lifeproduct_city);
         }
         // The chosen column name goes into the SQL text directly. An invalid name gives "1=2" and
         // an empty result.
         if (!Utils.IsEmpty(keyword))
         {
-            strSql += IsSafeField(keyfield) ? " and " + keyfield + "=@StrNo" : " and 1=2";
+            whereStr += IsSafeField(keyfield) ? " and " + keyfield + "=@StrNo" : " and 1=2";
             parms.Add("StrNo", keyword);
         }
 
         string Cols = "lifeproduct_type,lifeproduct_province,lifeproduct_city,lifeproduct_company";
 
         // Sorted by type, then province, then city, so each payee type is grouped in the sheet.
-        string sql = "Select " + Cols + " from cyrifen_lifeproduct where " + strSql + " order by lifeproduct_type,lifeproduct_province,lifeproduct_city";
+        string sql = "Select " + Cols + " from cyrifen_lifeproduct where " + whereStr + " order by lifeproduct_type,lifeproduct_province,lifeproduct_city";
         DataTable dt = DBHelper.ExecuteReader(sql, DBHelper.CreateParameters(parms));
         string[] MyFields = { "lifeproduct_type", "lifeproduct_province", "lifeproduct_city", "lifeproduct_company" };
         string MyTitle = "<th>缴费类型</th><th>省份</th><th>城市</th><th>缴费单位</th>";

@@ -26,18 +26,18 @@ public partial class System_UserList : ManagerBase
     /// </summary>
     void DataToExecl()
     {
-        string strSql = "";
+        string whereStr = "";
         Dictionary<string, object> parms = new Dictionary<string, object>();
 
         string keyfield = Request["keyfield"];
         string keyword = Request["keyword"];
 
-        strSql += "1=1";
+        whereStr += "1=1";
         if (!Utils.IsEmpty(keyword))
         {
             // The field name is put into the SQL text. It must pass the identifier check, or the
             // export comes back empty.
-            strSql += IsSafeField(keyfield) ? " and " + keyfield + "=@StrNo" : " and 1=2";
+            whereStr += IsSafeField(keyfield) ? " and " + keyfield + "=@StrNo" : " and 1=2";
             parms.Add("StrNo", keyword);
         }
 
@@ -45,7 +45,7 @@ public partial class System_UserList : ManagerBase
         // flags 3 gives 1 and 2.
         string Cols = "id,user_code,user_parent,user_regdate,user_logindate,user_name,user_company,user_card,user_tel,user_qq,user_mail,user_address,user_zip,(user_money+user_moneylock) as user_moneycount,user_money,user_moneylock,user_telmodel,user_bankprice,user_alipayprice,user_lifeprice,user_isok,(user_enableapi & power(2, 0)) as user_enableapi_1,(user_enableapi & power(2, 1)) as user_enableapi_2,user_key";
 
-        string sql = "Select " + Cols + " from cyrifen_user where " + strSql + " order by id desc";
+        string sql = "Select " + Cols + " from cyrifen_user where " + whereStr + " order by id desc";
         DataTable dt = DBHelper.ExecuteReader(sql, DBHelper.CreateParameters(parms));
         // Only these columns reach the sheet, and each matches a MyTitle header by position.
         string[] MyFields = { "user_code", "user_name", "user_company", "user_parent", "user_moneylock", "user_telmodel", "user_isok", "user_tel", "user_qq", "user_regdate", "user_logindate" };
