@@ -22,9 +22,9 @@ public partial class Money_AccountDetialList : ManagerBase
 
         string keyfield = Request["keyfield"];
         string keyword = Request["keyword"];
-        string accountName = Request["ad_account"];
+        string account = Request["ad_account"];
         whereStr += " ad_account=@ad_account";
-        pms.Add("ad_account", accountName);
+        pms.Add("ad_account", account);
         if (!Utils.IsEmpty(startdate) && !Utils.IsEmpty(enddate))
         {
             whereStr += " and ad_adddate>=@Strstart and ad_adddate<=DATEADD(DAY,1,@Strend)";
