@@ -27,14 +27,14 @@ public partial class Product_TelPriceInnerList : ManagerBase
         StringBuilder sb = new StringBuilder();
         // The carrier text must equal the stored telpriceinner_operators value for a cell to
         // match.
-        List<string> ls1 = new List<string>() { "移动", "联通", "电信" };
+        List<string> operators = new List<string>() { "移动", "联通", "电信" };
 
-        // Face values per carrier, in the same order as ls1. The list sizes drive both the
+        // Face values per carrier, in the same order as operators. The list sizes drive both the
         // colspans and the second header row.
-        List<List<string>> ls2 = new List<List<string>>();
-        ls2.Add(new List<string>() { "10", "20", "30", "50", "100" });
-        ls2.Add(new List<string>() { "10", "20", "30", "50", "100" });
-        ls2.Add(new List<string>() { "10", "20", "30", "50", "100" });
+        List<List<string>> faceValues = new List<List<string>>();
+        faceValues.Add(new List<string>() { "10", "20", "30", "50", "100" });
+        faceValues.Add(new List<string>() { "10", "20", "30", "50", "100" });
+        faceValues.Add(new List<string>() { "10", "20", "30", "50", "100" });
 
         DataTable dtPro = CyriFen.DBHelper.ExecuteReader("select province_name from cyrifen_province2 order by province_name");
 
@@ -46,18 +46,18 @@ public partial class Product_TelPriceInnerList : ManagerBase
         sb.Append("<table bordercolor=\"#cccccc\" border=\"1\">");
         sb.Append("<tr>");
         sb.Append("<th>&nbsp;</th>");
-        for (int i = 0; i < ls1.Count; i++)
+        for (int i = 0; i < operators.Count; i++)
         {
-            sb.Append("<th colspan=\"" + ls2[i].Count + "\">" + ls1[i] + "</th>");
+            sb.Append("<th colspan=\"" + faceValues[i].Count + "\">" + operators[i] + "</th>");
         }
         sb.Append("</tr>");
         sb.Append("<tr>");
         sb.Append("<th>&nbsp;</th>");
-        for (int i = 0; i < ls1.Count; i++)
+        for (int i = 0; i < operators.Count; i++)
         {
-            for (int j = 0; j < ls2[i].Count; j++)
+            for (int j = 0; j < faceValues[i].Count; j++)
             {
-                sb.Append("<th>" + ls2[i][j] + "</th>");
+                sb.Append("<th>" + faceValues[i][j] + "</th>");
             }
         }
         sb.Append("</tr>");
@@ -66,21 +66,21 @@ public partial class Product_TelPriceInnerList : ManagerBase
         {
             sb.Append("<tr>");
             sb.Append("<th width='70'>" + dr["province_name"].ToString() + "</th>");
-            for (int i = 0; i < ls1.Count; i++)
+            for (int i = 0; i < operators.Count; i++)
             {
-                for (int j = 0; j < ls2[i].Count; j++)
+                for (int j = 0; j < faceValues[i].Count; j++)
                 {
-                    string ss = "&nbsp;";
+                    string cell = "&nbsp;";
                     // Linear scan for each cell; a later matching row overwrites an earlier one.
                     foreach (DataRow dr2 in dt.Rows)
                     {
-                        if (dr2["telpriceinner_operators"].ToString() == ls1[i] && dr2["telpriceinner_province"].ToString() == dr["province_name"].ToString() && dr2["telpriceinner_money"].ToString() == ls2[i][j])
+                        if (dr2["telpriceinner_operators"].ToString() == operators[i] && dr2["telpriceinner_province"].ToString() == dr["province_name"].ToString() && dr2["telpriceinner_money"].ToString() == faceValues[i][j])
                         {
                             // Formatted to three decimals, so 5 becomes "5.000".
-                            ss = Convert.ToDecimal(dr2["telpriceinner_price"]).ToString("f3");
+                            cell = Convert.ToDecimal(dr2["telpriceinner_price"]).ToString("f3");
                         }
                     }
-                    sb.Append("<td width='70'>" + ss + "</td>");
+                    sb.Append("<td width='70'>" + cell + "</td>");
                 }
             }
             sb.Append("</tr>");
