@@ -59,11 +59,11 @@ public class MoneyWS : System.Web.Services.WebService
         };
         // The scalar result goes through Convert.ToInt16. A null result becomes 0 and so counts as
         // a failure. A value outside the Int16 range throws instead of returning a failure.
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
         // Any positive value counts as success. Zero or a negative value returns the default
         // failure text.
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -103,9 +103,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account", ad_account)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -145,9 +145,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account", ad_account)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -187,9 +187,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account", ad_account)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -227,9 +227,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("login",Code.login_name)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -292,9 +292,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account", ad_account)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -332,9 +332,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("login",Code.login_name)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -373,9 +373,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account", ad_account)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -412,9 +412,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("login",Code.login_name)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -453,9 +453,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account", ad_account)
             , DBHelper.CreateParameter("memo",memo)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -493,9 +493,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account_chu", ad_account_chu)
             , DBHelper.CreateParameter("ad_account_ru", ad_account_ru)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -533,9 +533,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account_chu", ad_account_chu)
             , DBHelper.CreateParameter("ad_account_ru", ad_account_ru)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -573,9 +573,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account_chu", ad_account_chu)
             , DBHelper.CreateParameter("ad_account_ru", ad_account_ru)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -614,9 +614,9 @@ public class MoneyWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("ad_account_chu", ad_account_chu)
             , DBHelper.CreateParameter("ad_account_ru", ad_account_ru)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;

@@ -103,9 +103,9 @@ public class OrderWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("id",id)
             , DBHelper.CreateParameter("memo",memoFollow)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
@@ -254,9 +254,9 @@ public class OrderWS : System.Web.Services.WebService
             , DBHelper.CreateParameter("id",id)
             , DBHelper.CreateParameter("memo",memoFollow)
         };
-        int iTmp = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
+        int result = Convert.ToInt16(DBHelper.ExecuteScalar(strSQL, paraArray));
 
-        if (iTmp > 0)
+        if (result > 0)
         {
             r.ReturnStr = "操作成功";
             r.ReturnBool = true;
