@@ -270,10 +270,10 @@ public class MoneyWS : System.Web.Services.WebService
         }
 
         //判断余额是否足够
-        string strSQLTmp = "select bankapi_money from cyrifen_bankapi where bankapi_code=@bankapi_code";
+        string strSQLBankApi = "select bankapi_money from cyrifen_bankapi where bankapi_code=@bankapi_code";
         // The row for the channel code is fetched so its balance can be compared. The indexer on
         // the next line relies on a row being returned.
-        DataRow bankapimodel = DBHelper.ExecuteReader(strSQLTmp, true, new IDbDataParameter[]{
+        DataRow bankapimodel = DBHelper.ExecuteReader(strSQLBankApi, true, new IDbDataParameter[]{
             DBHelper.CreateParameter("bankapi_code",bankapi)
         });
         // Example: with a balance of 100, a withdrawal of 100 passes and one of 100.01 is refused.
