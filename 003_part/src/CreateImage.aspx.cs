@@ -38,9 +38,9 @@ public partial class CreateImage : System.Web.UI.Page
                 code = BitConverter.ToInt32(buffer, 0) & int.MaxValue;
                 char c;
                 if (code % 2 == 0)
-                    c = (char)('0' + (char)(code / 2 % 10));
+                    c = (char)('0' + code / 2 % 10);
                 else
-                    c = (char)('A' + (char)(code / 2 % 26));
+                    c = (char)('A' + code / 2 % 26);
 
                 strNum = strNum + c.ToString();
             }
