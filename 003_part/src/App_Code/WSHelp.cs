@@ -67,9 +67,7 @@ public class WSHelp : System.Web.Services.WebService
     [System.Web.Services.WebMethod]
     public string CreateKey()
     {
-        Guid g = Guid.NewGuid();
-        String GuidString = g.ToString();
-        return GuidString.Replace("-", "");
+        return Guid.NewGuid().ToString().Replace("-", "");
     }
 
     //生成加密密码
