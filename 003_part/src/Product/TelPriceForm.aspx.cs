@@ -9,7 +9,7 @@ using System.Web.UI.HtmlControls;
 public partial class Product_TelPriceForm : ManagerBase
 {
     /// <summary>
-    /// Empty load handler; the page adds no server-side behaviour here, either.
+    /// Empty load handler; the page adds no server-side behaviour here.
     /// </summary>
     protected void Page_Load(object sender, EventArgs e)
     {

@@ -13,7 +13,7 @@ public partial class System_CityList : ManagerBase
 
 
     /// <summary>
-    /// Empty load handler; the page adds no server-side behaviour here, either.
+    /// Empty load handler; the page adds no server-side behaviour here.
     /// </summary>
     protected void Page_Load(object sender, EventArgs e)
     {
