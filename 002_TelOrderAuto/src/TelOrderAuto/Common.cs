@@ -158,10 +158,9 @@ namespace TelOrderAuto
             {
                 Log.WriteSysLog(@"Temp\Debug", "修改充值订单状态出错");
             }
-            // user_moneylock is read only so it can be added to the text log line. Despite the
-            // variable name, it is not a user code.
-            string userCode = DBHelper.ExecuteScalar("select user_moneylock from cyrifen_user where user_code=@user_code", DBHelper.CreateParameter("user_code", order.user));
-            Log.WriteSysLog("Temp\\" + telapi_code, order.orderno + "\t" + order.user + "(" + userCode + ")\t" + order.telno + "\t" + order.money + "\t" + telapi_name + "\t返回：" + strMsg);
+            // user_moneylock is read only so it can be added to the text log line.
+            string userMoneyLock = DBHelper.ExecuteScalar("select user_moneylock from cyrifen_user where user_code=@user_code", DBHelper.CreateParameter("user_code", order.user));
+            Log.WriteSysLog("Temp\\" + telapi_code, order.orderno + "\t" + order.user + "(" + userMoneyLock + ")\t" + order.telno + "\t" + order.money + "\t" + telapi_name + "\t返回：" + strMsg);
         }
 
         //回调
