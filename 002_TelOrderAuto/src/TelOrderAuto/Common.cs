@@ -231,7 +231,7 @@ namespace TelOrderAuto
                 return api + "异常，无返回代码,请人工核实";
             }
             // Starts as the raw untrimmed code, so an unknown supplier yields "trimmed : raw".
-            string errcode1 = errcode; 
+            string errmsg = errcode; 
 
             string str="";
             try
@@ -242,33 +242,33 @@ namespace TelOrderAuto
                     case "e138":
                         switch (errcode)
                         {
-                            case "001": errcode1 = "接口关闭";
+                            case "001": errmsg = "接口关闭";
                                 break;
-                            case "002": errcode1 = "IP未被授权";
+                            case "002": errmsg = "IP未被授权";
                                 break;
-                            case "003": errcode1 = "参数不完整";
+                            case "003": errmsg = "参数不完整";
                                 break;
-                            case "004": errcode1 = "密钥串错误";
+                            case "004": errmsg = "密钥串错误";
                                 break;
-                            case "005": errcode1 = "没有对应产品，不支持此金额充值";
+                            case "005": errmsg = "没有对应产品，不支持此金额充值";
                                 break;
-                            case "006": errcode1 = "余额不足";
+                            case "006": errmsg = "余额不足";
                                 break;
-                            case "007": errcode1 = "提交失败";
+                            case "007": errmsg = "提交失败";
                                 break;
-                            case "008": errcode1 = "提交成功";
+                            case "008": errmsg = "提交成功";
                                 break;
-                            case "010": errcode1 = "没有此用户或没开通接口业务 ";
+                            case "010": errmsg = "没有此用户或没开通接口业务 ";
                                 break;
-                            case "011": errcode1 = "流水号已存在，请更换订单流水号";
+                            case "011": errmsg = "流水号已存在，请更换订单流水号";
                                 break;
-                            case "012": errcode1 = "不支持此地区号码";
+                            case "012": errmsg = "不支持此地区号码";
                                 break;
                             default:
-                                // Logs the raw code before errcode1 is replaced, so unmapped codes
+                                // Logs the raw code before errmsg is replaced, so unmapped codes
                                 // can be collected.
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -276,31 +276,31 @@ namespace TelOrderAuto
                     case "vmapay":
                         switch (errcode)
                         {
-                            case "001": errcode1 = "参数不完整";
+                            case "001": errmsg = "参数不完整";
                                 break;
-                            case "002": errcode1 = "接口关闭";
+                            case "002": errmsg = "接口关闭";
                                 break;
-                            case "003": errcode1 = "IP未被授权";
+                            case "003": errmsg = "IP未被授权";
                                 break;
-                            case "004": errcode1 = "签名错误";
+                            case "004": errmsg = "签名错误";
                                 break;
-                            case "005": errcode1 = "没有对应产品，不支持此金额充值";
+                            case "005": errmsg = "没有对应产品，不支持此金额充值";
                                 break;
-                            case "006": errcode1 = "余额不足";
+                            case "006": errmsg = "余额不足";
                                 break;
-                            case "007": errcode1 = "提交失败";
+                            case "007": errmsg = "提交失败";
                                 break;
-                            case "008": errcode1 = "提交成功";
+                            case "008": errmsg = "提交成功";
                                 break;
-                            case "010": errcode1 = "没有此用户或已锁定 ";
+                            case "010": errmsg = "没有此用户或已锁定 ";
                                 break;
-                            case "011": errcode1 = "流水号已存在，请更换订单流水号";
+                            case "011": errmsg = "流水号已存在，请更换订单流水号";
                                 break;
-                            case "012": errcode1 = "不支持该手机号充值";
+                            case "012": errmsg = "不支持该手机号充值";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -308,45 +308,45 @@ namespace TelOrderAuto
                     case "esale":
                         switch (errcode)
                         {
-                            case "success": errcode1 = "提交成功";
+                            case "success": errmsg = "提交成功";
                                 break;
-                            case "lost": errcode1 = "添加充值申请失败, 请使用查询接口核实订单是否已经存";
+                            case "lost": errmsg = "添加充值申请失败, 请使用查询接口核实订单是否已经存";
                                 break;
-                            case "sameorder": errcode1 = "有相同订单号在充值队列中";
+                            case "sameorder": errmsg = "有相同订单号在充值队列中";
                                 break;
-                            case "ordererr": errcode1 = "内部订单号格式错误";
+                            case "ordererr": errmsg = "内部订单号格式错误";
                                 break;
-                            case "attrerr": errcode1 = "参数异常";
+                            case "attrerr": errmsg = "参数异常";
                                 break;
-                            case "phoneerr": errcode1 = "号码格式错误";
+                            case "phoneerr": errmsg = "号码格式错误";
                                 break;
-                            case "moneyerr": errcode1 = "充值金额格式错误";
+                            case "moneyerr": errmsg = "充值金额格式错误";
                                 break;
-                            case "sellpriceerr": errcode1 = "销售价格格式异常";
+                            case "sellpriceerr": errmsg = "销售价格格式异常";
                                 break;
-                            case "dber": errcode1 = "数据库连接异常 ,可能是 网络延时 或者 数据库异常";
+                            case "dber": errmsg = "数据库连接异常 ,可能是 网络延时 或者 数据库异常";
                                 break;
-                            case "recordKeyerr": errcode1 = "验证密匙错误";
+                            case "recordKeyerr": errmsg = "验证密匙错误";
                                 break;
-                            case "startTimeerr": errcode1 = "起始时间参数异常";
+                            case "startTimeerr": errmsg = "起始时间参数异常";
                                 break;
-                            case "statuserr": errcode1 = "用户接口未开放";
+                            case "statuserr": errmsg = "用户接口未开放";
                                 break;
-                            case "signerr": errcode1 = "用户数据签名标示异常";
+                            case "signerr": errmsg = "用户数据签名标示异常";
                                 break;
-                            case "iperr": errcode1 = "错误IP地址.需要开通IP绑定服务";
+                            case "iperr": errmsg = "错误IP地址.需要开通IP绑定服务";
                                 break;
-                            case "nomoneyerr": errcode1 = "用户预存款不足";
+                            case "nomoneyerr": errmsg = "用户预存款不足";
                                 break;
-                            case "phoneareaerr": errcode1 = "充值号码与指定充值区域不符";
+                            case "phoneareaerr": errmsg = "充值号码与指定充值区域不符";
                                 break;
-                            case "areaerr": errcode1 = "接口商未开通此区域面额或区域不支持请求的充值面额";
+                            case "areaerr": errmsg = "接口商未开通此区域面额或区域不支持请求的充值面额";
                                 break;
-                            case "areafix": errcode1 = "区域面额维护导致";
+                            case "areafix": errmsg = "区域面额维护导致";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -354,45 +354,45 @@ namespace TelOrderAuto
                     case "lashou":
                         switch (errcode)
                         {
-                            case "000": errcode1 = "提交成功";
+                            case "000": errmsg = "提交成功";
                                 break;
-                            case "001": errcode1 = "用户不存在";
+                            case "001": errmsg = "用户不存在";
                                 break;
-                            case "002": errcode1 = "交易密码错误";
+                            case "002": errmsg = "交易密码错误";
                                 break;
-                            case "003": errcode1 = "用户已禁用";
+                            case "003": errmsg = "用户已禁用";
                                 break;
-                            case "004": errcode1 = "余额不足";
+                            case "004": errmsg = "余额不足";
                                 break;
-                            case "005": errcode1 = "订单号已存在";
+                            case "005": errmsg = "订单号已存在";
                                 break;
-                            case "006": errcode1 = "系统异常";
+                            case "006": errmsg = "系统异常";
                                 break;
-                            case "101": errcode1 = "数据库错误";
+                            case "101": errmsg = "数据库错误";
                                 break;
-                            case "201": errcode1 = "IP拒绝访问";
+                            case "201": errmsg = "IP拒绝访问";
                                 break;
-                            case "202": errcode1 = "订单号格式错误 ";
+                            case "202": errmsg = "订单号格式错误 ";
                                 break;
-                            case "203": errcode1 = "通知URL错误";
+                            case "203": errmsg = "通知URL错误";
                                 break;
-                            case "301": errcode1 = "暂无此面额缴费产品";
+                            case "301": errmsg = "暂无此面额缴费产品";
                                 break;
-                            case "303": errcode1 = "地区维护";
+                            case "303": errmsg = "地区维护";
                                 break;
-                            case "401": errcode1 = "缺少参数";
+                            case "401": errmsg = "缺少参数";
                                 break;
-                            case "402": errcode1 = "参数错误";
+                            case "402": errmsg = "参数错误";
                                 break;
-                            case "403": errcode1 = "充值金额错误";
+                            case "403": errmsg = "充值金额错误";
                                 break;
-                            case "404": errcode1 = "充值号码错误";
+                            case "404": errmsg = "充值号码错误";
                                 break;
-                            case "405": errcode1 = "签名错误";
+                            case "405": errmsg = "签名错误";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -401,50 +401,50 @@ namespace TelOrderAuto
                         switch (errcode)
                         {
                             case "0000":
-                                errcode1 = "提交成功";
+                                errmsg = "提交成功";
                                 break;
                             case "1100":
-                                errcode1 = "CPID错误";
+                                errmsg = "CPID错误";
                                 break;
                             case "1000":
-                                errcode1 = "错误的交易类型";
+                                errmsg = "错误的交易类型";
                                 break;
                             case "1001":
-                                errcode1 = "错误的号码运营商";
+                                errmsg = "错误的号码运营商";
                                 break;
                             case "1002":
-                                errcode1 = "错误的充值金额";
+                                errmsg = "错误的充值金额";
                                 break;
                             case "1003":
-                                errcode1 = "错误的手机号码";
+                                errmsg = "错误的手机号码";
                                 break;
                             case "1004":
-                                errcode1 = "省份编码错误";
+                                errmsg = "省份编码错误";
                                 break;
                             case "1005":
-                                errcode1 = "号码与运营商不匹配";
+                                errmsg = "号码与运营商不匹配";
                                 break;
                             case "1006":
-                                errcode1 = "错误的手机归属地";
+                                errmsg = "错误的手机归属地";
                                 break;
                             case "1007":
-                                errcode1 = "数字签名错误";
+                                errmsg = "数字签名错误";
                                 break;
                             case "1008":
-                                errcode1 = "错误的CP订单号 ";
+                                errmsg = "错误的CP订单号 ";
                                 break;
                             case "1009":
-                                errcode1 = "重复的订单提交";
+                                errmsg = "重复的订单提交";
                                 break;
                             case "1010":
-                                errcode1 = "CP余额不足";
+                                errmsg = "CP余额不足";
                                 break;
                             case "1011":
-                                errcode1 = "该地区暂停充值服务";
+                                errmsg = "该地区暂停充值服务";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -453,59 +453,59 @@ namespace TelOrderAuto
                         switch (errcode)
                         {
                             case "0":
-                                errcode1 = "等待充值";
+                                errmsg = "等待充值";
                                 break;
                             case "1":
-                                errcode1 = "充值成功";
+                                errmsg = "充值成功";
                                 break;
                             case "2":
-                                errcode1 = "充值中";
+                                errmsg = "充值中";
                                 break;
                             case "9":
-                                errcode1 = "充值失败已退款";
+                                errmsg = "充值失败已退款";
                                 break;
                             case "5001":
-                                errcode1 = "代理商不存在";
+                                errmsg = "代理商不存在";
                                 break;
                             case "5002":
-                                errcode1 = "代理商余额不足";
+                                errmsg = "代理商余额不足";
                                 break;
                             case "5003":
-                                errcode1 = "此商品暂时不可购买";
+                                errmsg = "此商品暂时不可购买";
                                 break;
                             case "5004":
-                                errcode1 = "充值号码与所选商品不符";
+                                errmsg = "充值号码与所选商品不符";
                                 break;
                             case "5005":
-                                errcode1 = "充值请求验证错误";
+                                errmsg = "充值请求验证错误";
                                 break;
                             case "5006":
-                                errcode1 = "代理商订单号重复";
+                                errmsg = "代理商订单号重复";
                                 break;
                             case "5007":
-                                errcode1 = "所查询的订单不存在";
+                                errmsg = "所查询的订单不存在";
                                 break;
                             case "5008":
-                                errcode1 = "交易亏损不能充值";
+                                errmsg = "交易亏损不能充值";
                                 break;
                             case "5009":
-                                errcode1 = "Ip不符";
+                                errmsg = "Ip不符";
                                 break;
                             case "5010":
-                                errcode1 = "商品编号与充值金额不符";
+                                errmsg = "商品编号与充值金额不符";
                                 break;
                             case "5011":
-                                errcode1 = "商品数量不支持";
+                                errmsg = "商品数量不支持";
                                 break;
                             case "5012":
-                                errcode1 = "缺少必要参数或参数值不合法";
+                                errmsg = "缺少必要参数或参数值不合法";
                                 break;
                             case "9999":
-                                errcode1 = "未知错误,需进入平台查询核实";
+                                errmsg = "未知错误,需进入平台查询核实";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -513,41 +513,41 @@ namespace TelOrderAuto
                     case "jiaofeitong":
                         switch (errcode) 
                         {
-                            case "-100": errcode1 = "网络初始化失败";
+                            case "-100": errmsg = "网络初始化失败";
                                 break;
-                            case "-99": errcode1 = "用户登陆失败";
+                            case "-99": errmsg = "用户登陆失败";
                                 break;
-                            case "0": errcode1 = "提交成功";
+                            case "0": errmsg = "提交成功";
                                 break;
-                            case "-1": errcode1 = "失败";
+                            case "-1": errmsg = "失败";
                                 break;
-                            case "1": errcode1 = "充值命令已发送，服务器未返回信息";
+                            case "1": errmsg = "充值命令已发送，服务器未返回信息";
                                 break;
-                            case "2": errcode1 = "运营商充值账户余额不足";
+                            case "2": errmsg = "运营商充值账户余额不足";
                                 break;
-                            case "3": errcode1 = "账户余额不足";
+                            case "3": errmsg = "账户余额不足";
                                 break;
-                            case "6": errcode1 = "暂不支持该运营商的缴费";
+                            case "6": errmsg = "暂不支持该运营商的缴费";
                                 break;
-                            case "7": errcode1 = "连接该运营商设备失败";
+                            case "7": errmsg = "连接该运营商设备失败";
                                 break;
-                            case "8": errcode1 = "同一号码在 2 分钟内不能重复充值";
+                            case "8": errmsg = "同一号码在 2 分钟内不能重复充值";
                                 break;
-                            case "10": errcode1 = "该帐号不能在此计算机缴费 ";
+                            case "10": errmsg = "该帐号不能在此计算机缴费 ";
                                 break;
-                            case "11": errcode1 = "第三方订单号重复";
+                            case "11": errmsg = "第三方订单号重复";
                                 break;
                             case "41":
                             case "42":
-                            case "43": errcode1 = "缴费通未知错误";
+                            case "43": errmsg = "缴费通未知错误";
                                 break;
-                            case "44": errcode1 = "用户未登陆";
+                            case "44": errmsg = "用户未登陆";
                                 break;
-                            case "8270664": errcode1 = "未初始化";
+                            case "8270664": errmsg = "未初始化";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -555,45 +555,45 @@ namespace TelOrderAuto
                     case "tengyi":
                         switch (errcode) 
                         {
-                            case "000": errcode1 = "订单提交成功";
+                            case "000": errmsg = "订单提交成功";
                                 break;
-                            case "001": errcode1 = "无此合作商";
+                            case "001": errmsg = "无此合作商";
                                 break;
-                            case "002": errcode1 = "合作商未开通权限";
+                            case "002": errmsg = "合作商未开通权限";
                                 break;
-                            case "003": errcode1 = "数据核验出错";
+                            case "003": errmsg = "数据核验出错";
                                 break;
                             // These codes map to an empty message, so the result is "004 : " with
                             // no text after the colon.
-                            case "004": errcode1 = "";
+                            case "004": errmsg = "";
                                 break;
-                            case "005": errcode1 = "充值号码不允许为空";
+                            case "005": errmsg = "充值号码不允许为空";
                                 break;
-                            case "006": errcode1 = "";
+                            case "006": errmsg = "";
                                 break;
-                            case "007": errcode1 = "合作商订单号重复";
+                            case "007": errmsg = "合作商订单号重复";
                                 break;
-                            case "008": errcode1 = "";
+                            case "008": errmsg = "";
                                 break;
-                            case "100": errcode1 = "订单未处理";
+                            case "100": errmsg = "订单未处理";
                                 break;
-                            case "101": errcode1 = "订单充值失败";
+                            case "101": errmsg = "订单充值失败";
                                 break;
-                            case "102": errcode1 = "订单处理中";
+                            case "102": errmsg = "订单处理中";
                                 break;
-                            case "103": errcode1 = "订单充值成功";
+                            case "103": errmsg = "订单充值成功";
                                 break;
-                            case "104": errcode1 = "订单冲正";
+                            case "104": errmsg = "订单冲正";
                                 break;
-                            case "105": errcode1 = "订单需人工核对";
+                            case "105": errmsg = "订单需人工核对";
                                 break;
-                            case "106": errcode1 = "系统异常";
+                            case "106": errmsg = "系统异常";
                                 break;
-                            case "107": errcode1 = "订单不存在";
+                            case "107": errmsg = "订单不存在";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -601,35 +601,35 @@ namespace TelOrderAuto
                     case "jiujiu":
                         switch (errcode)
                         {
-                            case "0000": errcode1 = "提交成功";
+                            case "0000": errmsg = "提交成功";
                                 break;
-                            case "0001": errcode1 = "参数错误";
+                            case "0001": errmsg = "参数错误";
                                 break;
-                            case "0002": errcode1 = "代理商ID不存在";
+                            case "0002": errmsg = "代理商ID不存在";
                                 break;
-                            case "0003": errcode1 = "访问被拒绝";
+                            case "0003": errmsg = "访问被拒绝";
                                 break;
-                            case "0004": errcode1 = "交易序号重复";
+                            case "0004": errmsg = "交易序号重复";
                                 break;
-                            case "0005": errcode1 = "签名验证失败";
+                            case "0005": errmsg = "签名验证失败";
                                 break;
-                            case "0006": errcode1 = "余额不足";
+                            case "0006": errmsg = "余额不足";
                                 break;
-                            case "0007": errcode1 = "没有该产品";
+                            case "0007": errmsg = "没有该产品";
                                 break;
-                            case "0008": errcode1 = "充值失败";
+                            case "0008": errmsg = "充值失败";
                                 break;
-                            case "0009": errcode1 = "没有权限访问该服务";
+                            case "0009": errmsg = "没有权限访问该服务";
                                 break;
-                            case "0010": errcode1 = "超时取消充值";
+                            case "0010": errmsg = "超时取消充值";
                                 break;
-                            case "0012": errcode1 = "交易订单不存在";
+                            case "0012": errmsg = "交易订单不存在";
                                 break;
-                            case "-1": errcode1 = "久久系统错误";
+                            case "-1": errmsg = "久久系统错误";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -637,33 +637,33 @@ namespace TelOrderAuto
                     case "ejiaofei":
                         switch (errcode)
                         {
-                            case "0": errcode1 = "提交成功";
+                            case "0": errmsg = "提交成功";
                                 break;
-                            case "1003": errcode1 = "用户ID错误";
+                            case "1003": errmsg = "用户ID错误";
                                 break;
-                            case "1004": errcode1 = "用户IP错误";
+                            case "1004": errmsg = "用户IP错误";
                                 break;
-                            case "1005": errcode1 = "用户接口已关闭";
+                            case "1005": errmsg = "用户接口已关闭";
                                 break;
-                            case "1006": errcode1 = "加密结果错误";
+                            case "1006": errmsg = "加密结果错误";
                                 break;
-                            case "1007": errcode1 = "订单号不存在";
+                            case "1007": errmsg = "订单号不存在";
                                 break;
-                            case "1008": errcode1 = "产品编号错误";
+                            case "1008": errmsg = "产品编号错误";
                                 break;
-                            case "1010": errcode1 = "超过最大数量";
+                            case "1010": errmsg = "超过最大数量";
                                 break;
-                            case "1011": errcode1 = "号码归属地未知";
+                            case "1011": errmsg = "号码归属地未知";
                                 break;
-                            case "1013": errcode1 = "手机对应的商品有误或者没有上架";
+                            case "1013": errmsg = "手机对应的商品有误或者没有上架";
                                 break;
-                            case "1014": errcode1 = "无法找到手机归属地";
+                            case "1014": errmsg = "无法找到手机归属地";
                                 break;
-                            case "9999": errcode1 = "易缴费系统错误";
+                            case "9999": errmsg = "易缴费系统错误";
                                 break;
                             default:
-                                Log.WriteSysLog(errcode1);
-                                errcode1 = "提交失败,失败信息" + errcode;
+                                Log.WriteSysLog(errmsg);
+                                errmsg = "提交失败,失败信息" + errcode;
                                 break;
                         }
                         break;
@@ -672,7 +672,7 @@ namespace TelOrderAuto
                 }
                 // The trimmed code always comes first. Callers can rely on the " : " separator
                 // being present unless an exception or null input occurs.
-                str = errcode + " : " + errcode1;
+                str = errcode + " : " + errmsg;
             }
             catch (Exception ex)
             {
