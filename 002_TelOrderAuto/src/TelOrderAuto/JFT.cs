@@ -76,11 +76,11 @@ namespace TelOrderAuto {
                     code = "-99";
                 }
                 else {
-                    int realMoney = 0;
+                    int trjnMainID = 0;
                     int errcode = -101;
-                    // Only the result code is used. The amount written back into realMoney is
-                    // ignored.
-                    errcode = WinAPI.PhonePay(telName, money, 1, orderNo, ref realMoney);
+                    // Only the result code is used. The provider's transaction id written back
+                    // into trjnMainID is ignored.
+                    errcode = WinAPI.PhonePay(telName, money, 1, orderNo, ref trjnMainID);
 
                     code = errcode.ToString();
                     // The -1 result forces a fresh initialise and login on the next call.
