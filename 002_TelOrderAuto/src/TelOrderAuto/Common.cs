@@ -84,9 +84,9 @@ namespace TelOrderAuto
                                 //新通道的省内价格
                                 decimal priceInner = Convert.ToDecimal(row["telpriceinner_price"]);
                                 //判断是否有返利，通道变更后如果价格比较大有可能盈利很多，这种通道不能选择
-                                decimal fanli = Convert.ToDecimal(order.fanli);
+                                decimal fanli = order.fanli;
                                 //销售价格
-                                decimal sale_price = Convert.ToDecimal(order.price);
+                                decimal sale_price = order.price;
                                 //利润
                                 decimal lirun = sale_price - fanli - priceInner;
                                 //3是允许亏多少钱

@@ -351,7 +351,7 @@ namespace TelOrderAuto
 
             NetHelper net = new NetHelper();
             net.Url = api.searchurl;
-            net.PostData = data.ToString();
+            net.PostData = data;
             net.Method = NetHelper.RequestMethod.POST;
             net.Encode = "GB2312";
             string result = net.SendRequest();
@@ -394,7 +394,7 @@ namespace TelOrderAuto
 
             NetHelper net = new NetHelper();
             net.Url = api.searchurl;
-            net.PostData = data.ToString();
+            net.PostData = data;
             net.Method = NetHelper.RequestMethod.POST;
             string result = net.SendRequest();
 
