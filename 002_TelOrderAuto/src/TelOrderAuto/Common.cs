@@ -680,8 +680,7 @@ namespace TelOrderAuto
                 CyriFen.Log.WriteSysLog(@"Temp\Debug", errstr);
                 // An exception gives a message without the code or the separator, unlike the
                 // normal path.
-                string strerr = api + "异常，无返回代码";
-                str = strerr;
+                str = api + "异常，无返回代码";
             }
             return str;
         }

@@ -317,8 +317,7 @@ namespace TelOrderAuto
       {
           Log.WriteSysLog(@"Temp\Debug", "服务开始");
 
-          AppConfig config = AppConfig.Instance;
-          this.Refresh = config.Refresh;
+          this.Refresh = AppConfig.Instance.Refresh;
   
           this.IsRun = true;
           Thread startImport = new Thread(new ThreadStart(DoStart));

@@ -555,9 +555,7 @@ namespace TelOrderAuto
                     // none end with status 3.
                     if (errCode != "0000")
                     {
-                        int status = -1;
-
-                        Common.TelOrderComplete(order, api.code, api.name, errMsg, status);
+                        Common.TelOrderComplete(order, api.code, api.name, errMsg, -1);
                     }
                     else
                     {

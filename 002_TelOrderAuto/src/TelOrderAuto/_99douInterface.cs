@@ -186,9 +186,7 @@ namespace TelOrderAuto
 
             try
             {
-                string resposeData = Post("Huafei", map);
-
-                return resposeData;
+                return Post("Huafei", map);
             }
             catch (Exception ex)
             {
@@ -278,9 +276,7 @@ namespace TelOrderAuto
 
             try
             {
-                string resposeData = Post("Query", map);
-
-                return resposeData;
+                return Post("Query", map);
             }
             catch (Exception ex)
             {
