@@ -320,20 +320,20 @@ namespace TelOrderAuto
           this.Refresh = AppConfig.Instance.Refresh;
   
           this.IsRun = true;
-          Thread startImport = new Thread(new ThreadStart(DoStart));
+          Thread startThread = new Thread(new ThreadStart(DoStart));
           // Background threads do not keep the process alive when the service stops.
-          startImport.IsBackground = true;
-          startImport.Start();
+          startThread.IsBackground = true;
+          startThread.Start();
 
 
-          Thread searchImport = new Thread(new ThreadStart(DoSearch));
-          searchImport.IsBackground = true;
-          searchImport.Start();
+          Thread searchThread = new Thread(new ThreadStart(DoSearch));
+          searchThread.IsBackground = true;
+          searchThread.Start();
 
 
-          Thread callBackImport = new Thread(new ThreadStart(DoCallBack));
-          callBackImport.IsBackground = true;
-          callBackImport.Start();
+          Thread callBackThread = new Thread(new ThreadStart(DoCallBack));
+          callBackThread.IsBackground = true;
+          callBackThread.Start();
       }
 
       protected override void OnStop()
