@@ -26,7 +26,7 @@ public partial class Life_SearchProvince : System.Web.UI.Page
             }
 
             DataRow dr = DBHelper.ExecuteReader("select config_enableapi from cyrifen_config", true);
-            if ((Convert.ToInt64(dr["config_enableapi"]) & 32L) != 32L)
+            if ((Convert.ToInt64(dr["config_enableapi"]) & app.ApiLifeSearch) != app.ApiLifeSearch)
             {
                 Log.WriteSysLog("Temp/LifeSearchProvince", "002 接口关闭\t" + sendstr);
                 this.Response.Write("002");
@@ -59,7 +59,7 @@ public partial class Life_SearchProvince : System.Web.UI.Page
                 this.ApplicationInstance.CompleteRequest();
                 return;
             }
-            if ((Convert.ToInt64(dr["user_enableapi"]) & 32L) != 32L)
+            if ((Convert.ToInt64(dr["user_enableapi"]) & app.ApiLifeSearch) != app.ApiLifeSearch)
             {
                 Log.WriteSysLog("Temp/LifeSearchProvince", "002 接口关闭\t" + sendstr);
                 this.Response.Write("002");

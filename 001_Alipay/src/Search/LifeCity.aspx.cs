@@ -35,7 +35,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
 
             // 获取站点信息
             DataRow config = DBHelper.ExecuteReader("select config_enableapi from cyrifen_config", true);
-            if ((Convert.ToInt64(config["config_enableapi"]) & 32) != 32)
+            if ((Convert.ToInt64(config["config_enableapi"]) & app.ApiLifeSearch) != app.ApiLifeSearch)
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "002 接口关闭\t" + qian);
                 Response.Write("002");
@@ -75,7 +75,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             }
 
             // 用户权限
-            if ((Convert.ToInt64(dataUser["user_enableapi"]) & 32) != 32)
+            if ((Convert.ToInt64(dataUser["user_enableapi"]) & app.ApiLifeSearch) != app.ApiLifeSearch)
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "002 接口关闭\t" + qian);
                 Response.Write("002");
