@@ -17,8 +17,8 @@ public partial class Search_LifeCity : System.Web.UI.Page
         string type = Request["type"];
         string sign = Request["sign"];
 
-        string cut = string.Format("user={0}&province={1}&type={2}", user, province, type);
-        string qian = cut + "&sign=" + sign;
+        string signstr = string.Format("user={0}&province={1}&type={2}", user, province, type);
+        string qian = signstr + "&sign=" + sign;
 
         try
         {
@@ -56,7 +56,7 @@ public partial class Search_LifeCity : System.Web.UI.Page
             string key = dataUser["user_key"].ToString();
 
             // 验证Sign
-            string mySign = Utils.MD5(cut + "&key=" + key).ToLower();
+            string mySign = Utils.MD5(signstr + "&key=" + key).ToLower();
             if (sign != mySign)
             {
                 Log.WriteSysLog("Temp/Search/LifeCity", "004 数字签名不正确\t" + qian);
@@ -99,16 +99,16 @@ public partial class Search_LifeCity : System.Web.UI.Page
 
             string getCityCodeSQL = "select city_areano from cyrifen_city where city_name=@city_name";
             string cityCode = DBHelper.ExecuteScalar(getCityCodeSQL, DBHelper.CreateParameter("city_name", province));
-            string mysign = string.Format("AgentId={0}&ProvinceID={1}&ChannelID={2}",
+            string apiParams = string.Format("AgentId={0}&ProvinceID={1}&ChannelID={2}",
                 apiMaster["lifeapi_user"].ToString(),
                 GetLifeProvince(province),
                 GetLifeType(type));
-            string verifystring = AES.MD5(mysign + "&MerchantKey=" + apiMaster["lifeapi_key"].ToString()).ToLower();
+            string verifystring = AES.MD5(apiParams + "&MerchantKey=" + apiMaster["lifeapi_key"].ToString()).ToLower();
             NetHelper net = new NetHelper();
             net.Timeout = 20000;
             net.Url = apiMaster["lifeapi_extdata"].ToString();
             net.Method = NetHelper.RequestMethod.POST;
-            net.PostData = mysign + "&VerifyString=" + verifystring;
+            net.PostData = apiParams + "&VerifyString=" + verifystring;
             string backResult = net.SendRequest();
             if(backResult.StartsWith("008"))
             {

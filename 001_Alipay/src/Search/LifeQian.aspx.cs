@@ -20,8 +20,8 @@ public partial class Search_LifeQian : System.Web.UI.Page
         string userno = Request["userno"];
         string sign = Request["sign"];
 
-        string cut = string.Format("user={0}&type={1}&province={2}&city={3}&company={4}&userno={5}", user, type, province, city, company, userno);
-        string qian = cut + "&sign=" + sign;
+        string signstr = string.Format("user={0}&type={1}&province={2}&city={3}&company={4}&userno={5}", user, type, province, city, company, userno);
+        string qian = signstr + "&sign=" + sign;
 
         try
         {
@@ -60,7 +60,7 @@ public partial class Search_LifeQian : System.Web.UI.Page
             string key = dataUser["user_key"].ToString();
 
             // 验证Sign
-            string mySign = Utils.MD5(cut + "&key=" + key).ToLower();
+            string mySign = Utils.MD5(signstr + "&key=" + key).ToLower();
             if (sign != mySign)
             {
                 Log.WriteSysLog("Temp/Search/LifeQian", "004 数字签名不正确\t" + qian);
@@ -102,18 +102,18 @@ public partial class Search_LifeQian : System.Web.UI.Page
             DataRow apiMaster = DBHelper.ExecuteReader("select * from cyrifen_lifeapi where lifeapi_code='e138'", true);
             string getCityCodeSQL = "select city_areano from cyrifen_city where city_name=@city_name";
             string cityCode = DBHelper.ExecuteScalar(getCityCodeSQL, DBHelper.CreateParameter("city_name", city));
-            string mysign = string.Format("AgentId={0}&ChannelID={1}&ProvinceID={2}&CityID={3}&UserNum={4}",
+            string apiParams = string.Format("AgentId={0}&ChannelID={1}&ProvinceID={2}&CityID={3}&UserNum={4}",
                 apiMaster["lifeapi_user"].ToString(),
                 GetLifeType(type),
                 GetLifeProvince(province),
                 cityCode,
                 userno);
-            string verifystring = AES.MD5(mysign + "&MerchantKey=" + apiMaster["lifeapi_key"].ToString()).ToLower();
+            string verifystring = AES.MD5(apiParams + "&MerchantKey=" + apiMaster["lifeapi_key"].ToString()).ToLower();
             NetHelper net = new NetHelper();
             net.Timeout = 20000;
             net.Url = apiMaster["lifeapi_extdata"].ToString();
             net.Method = NetHelper.RequestMethod.POST;
-            net.PostData = mysign + "&VerifyString=" + verifystring;
+            net.PostData = apiParams + "&VerifyString=" + verifystring;
             string backResult = net.SendRequest();
             if(backResult.StartsWith("008"))
             {

@@ -9,8 +9,8 @@ public partial class Tel_Search : System.Web.UI.Page
         string user = Request["user"];
         string serialno = Request["serialno"];
         string sign = Request["sign"];
-        string str = string.Format("user={0}&serialno={1}", user, serialno);
-        string paraString = str + "&sign=" + sign;
+        string signstr = string.Format("user={0}&serialno={1}", user, serialno);
+        string paraString = signstr + "&sign=" + sign;
 
         try
         {
@@ -50,7 +50,7 @@ public partial class Tel_Search : System.Web.UI.Page
 
             #region 验证数字签名
             string userKey = drUser["user_key"].ToString();
-            string mysign = Utils.MD5(str + "&key=" + userKey).ToLower();
+            string mysign = Utils.MD5(signstr + "&key=" + userKey).ToLower();
             if (sign != mysign)
             {
                 Log.WriteSysLog("Temp/TelSearch", "004 数字签名不正确\t" + paraString);

@@ -8,8 +8,8 @@ public partial class Tel_SearchMoneyLock : System.Web.UI.Page
     {
         string user = Request["user"];
         string sign = Request["sign"];
-        string str = string.Format("user={0}", user);
-        string paraString = str + "&sign=" + sign;
+        string signstr = string.Format("user={0}", user);
+        string paraString = signstr + "&sign=" + sign;
 
         try
         {
@@ -49,7 +49,7 @@ public partial class Tel_SearchMoneyLock : System.Web.UI.Page
 
             #region 验证数字签名
             string userKey = drUser["user_key"].ToString();
-            string mysign = Utils.MD5(str + "&key=" + userKey).ToLower();
+            string mysign = Utils.MD5(signstr + "&key=" + userKey).ToLower();
             if (sign != mysign)
             {
                 Log.WriteSysLog("Temp/TelSearchMoneyLock", "004 数字签名不正确\t" + paraString);
