@@ -26,7 +26,7 @@ public partial class Bank_e138_ReturnUrl : System.Web.UI.Page
         string merchantKey = drAPI["bankapi_key"].ToString();
         string toVerify = string.Format("SerialNo={0}&UserID={1}&Money={2}&Status={3}&AttachString={4}", SerialNo, UserID, Money, Status, AttachString);
 
-        string verify = Utils.MD5(toVerify + "&MerchantKey=" + merchantKey).ToLower(); ;
+        string verify = Utils.MD5(toVerify + "&MerchantKey=" + merchantKey).ToLower();
         CyriFen.Log.WriteSysLog("Temp/e138", toVerify + "&VerifyString=" + VerifyString);
         DataRow drNow;
         if (verify.Equals(VerifyString))
