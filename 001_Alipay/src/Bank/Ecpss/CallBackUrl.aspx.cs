@@ -22,10 +22,10 @@ public partial class Bank_Ecpss_CallBackUrl : System.Web.UI.Page
         //查询bankapi表获取商户KEY
         DataRow drAPI = DBHelper.ExecuteReader("Select top 1 bankapi_key from cyrifen_bankapi where bankapi_code='ecpss'", true);
         string merchantKey = drAPI["bankapi_key"].ToString();
-        string toSign = string.Format("{0}&{1}&{2}&{3}", BillNo, Amount, Succeed, merchantKey);
-        string sign = Utils.MD5(toSign).ToUpper();
+        string toVerify = string.Format("{0}&{1}&{2}&{3}", BillNo, Amount, Succeed, merchantKey);
+        string verify = Utils.MD5(toVerify).ToUpper();
         CyriFen.Log.WriteSysLog("Temp/ecpss", string.Format("{0}&{1}&{2}", BillNo, Amount, Succeed) + "&SignMD5info=" + SignMD5info);
-        if (sign.Equals(SignMD5info))
+        if (verify.Equals(SignMD5info))
         {
             string sql = "select * from cyrifen_bankorder where bankorder_orderno=@bankorder_orderno";
             DataRow drNow = DBHelper.ExecuteReader(sql, true, DBHelper.CreateParameter("@bankorder_orderno", BillNo));
@@ -56,13 +56,13 @@ public partial class Bank_Ecpss_CallBackUrl : System.Web.UI.Page
                         bankorder_statu = "2";
                     }
                 }
-                string toSign1 = string.Format("serialno={0}&user={1}&money={2}&statu={3}&attach={4}", bankorder_serialno, bankorder_user, bankorder_money, bankorder_statu, bankorder_attach);
-                string sign1 = AES.MD5(toSign1 + "&key=" + userKey).ToLower();
+                string toSign = string.Format("serialno={0}&user={1}&money={2}&statu={3}&attach={4}", bankorder_serialno, bankorder_user, bankorder_money, bankorder_statu, bankorder_attach);
+                string sign = AES.MD5(toSign + "&key=" + userKey).ToLower();
 
                 NetHelper hp = new NetHelper();
                 hp.Url = bankorder_callbackurl;
                 hp.Method = NetHelper.RequestMethod.POST;
-                hp.PostData = toSign1 + "&sign=" + sign1;
+                hp.PostData = toSign + "&sign=" + sign;
                 hp.SendRequest();
 
             }

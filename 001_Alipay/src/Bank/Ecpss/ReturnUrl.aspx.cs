@@ -7,7 +7,7 @@ public partial class Bank_Ecpss_ReturnUrl : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
-        string Account = Request["BillNo"];
+        string BillNo = Request["BillNo"];
         string Money = Request["Amount"];
         string Succeed = Request["Succeed"];
         string Result = Request["Result"];
@@ -15,14 +15,14 @@ public partial class Bank_Ecpss_ReturnUrl : System.Web.UI.Page
         string SignMD5info = Request["SignMD5info"];
         DataRow dr = DBHelper.ExecuteReader("Select top 1 bankapi_key from cyrifen_bankapi where bankapi_code='ecpss'", true);
         string key = dr["bankapi_key"].ToString();
-        string sign = string.Format("{0}&{1}&{2}&{3}&{4}", Account, Money, Succeed, key, Result);
-        string newMd5 = Utils.MD5(sign).ToUpper();
-        Log.WriteSysLog("Temp/ecpss", string.Format("{0}&{1}&{2}&{3}", Account, Money, Succeed, Result) + "&SignMD5info=" + SignMD5info);
+        string toSign = string.Format("{0}&{1}&{2}&{3}&{4}", BillNo, Money, Succeed, key, Result);
+        string newMd5 = Utils.MD5(toSign).ToUpper();
+        Log.WriteSysLog("Temp/ecpss", string.Format("{0}&{1}&{2}&{3}", BillNo, Money, Succeed, Result) + "&SignMD5info=" + SignMD5info);
         if (newMd5.Equals(SignMD5info))
         {
             //充值处理
             string SQL = "select * from cyrifen_bankorder where bankorder_orderno=@bankorder_orderno";
-            DataRow drOrder = DBHelper.ExecuteReader(SQL, true, DBHelper.CreateParameter("@bankorder_orderno", Account));
+            DataRow drOrder = DBHelper.ExecuteReader(SQL, true, DBHelper.CreateParameter("@bankorder_orderno", BillNo));
             if (drOrder != null)
             {
                 string returnurl = drOrder["bankorder_returnurl"].ToString();
@@ -40,7 +40,7 @@ public partial class Bank_Ecpss_ReturnUrl : System.Web.UI.Page
                 {
                     IDbDataParameter[] p = new IDbDataParameter[] 
                 {
-                    DBHelper.CreateParameter("@bankorder_orderno", Account),
+                    DBHelper.CreateParameter("@bankorder_orderno", BillNo),
                     DBHelper.CreateParameter("@bankorder_apino", "")
                 };
                     DBHelper.ExecuteScalar("cyrifen_BankOrderComplete", p);

@@ -76,13 +76,13 @@ public partial class Bank_gopay_CallBackUrl : System.Web.UI.Page
 				if (!bankorder_statu.Equals("2"))
 					DBHelper.ExecuteScalar("cyrifen_BankOrderComplete", DBHelper.CreateParameter("@bankorder_orderno", merOrderNum), DBHelper.CreateParameter("@bankorder_apino", orderId));
 				bankorder_statu = "2";
-				string requestUrl = "serialno={0}&user={1}&money={2}&statu={3}&attach={4}";
-				requestUrl = string.Format(requestUrl, bankorder_serialno, bankorder_user, bankorder_money, bankorder_statu, bankorder_attach);
-				string sign = AES.MD5(requestUrl + "&key=" + userkey).ToLower();
+				string toSign = "serialno={0}&user={1}&money={2}&statu={3}&attach={4}";
+				toSign = string.Format(toSign, bankorder_serialno, bankorder_user, bankorder_money, bankorder_statu, bankorder_attach);
+				string sign = AES.MD5(toSign + "&key=" + userkey).ToLower();
 				NetHelper nh = new NetHelper();
 				nh.Url = bankorder_callbackurl;
 				nh.Method = NetHelper.RequestMethod.POST;
-				nh.PostData = requestUrl + "&sign=" + sign;
+				nh.PostData = toSign + "&sign=" + sign;
 				nh.SendRequest();
 				Response.Write("RespCode=0000|JumpURL=");
 			}

@@ -46,13 +46,13 @@ public partial class Bank_gopay_ReturnUrl : System.Web.UI.Page
         string key = bankapi["bankapi_key"].ToString();
 
         //拼接的字符串：注意如果没有后面四个null的话紧紧是signValue之前的部分
-        String str = "version=[" + version + "]tranCode=[" + tranCode + "]merchantID=[" + merchantID + "]"
+        String plain = "version=[" + version + "]tranCode=[" + tranCode + "]merchantID=[" + merchantID + "]"
             + "merOrderNum=[" + merOrderNum + "]tranAmt=[" + tranAmt + "]feeAmt=[" + feeAmt + "]tranDateTime=[" + tranDateTime + "]"
             + "frontMerUrl=[" + frontMerUrl + "]backgroundMerUrl=[" + backgroundMerUrl + "]orderId=[" + orderId + "]"
             + "gopayOutOrderId=[" + gopayOutOrderId + "]tranIP=[" + tranIP + "]respCode=[" + respCode + "]";
-        str = str + "gopayServerTime=[]";
-        str = str + "VerficationCode=[" + key + "]";
-        string strMd5 = AES.MD5(str);
+        plain = plain + "gopayServerTime=[]";
+        plain = plain + "VerficationCode=[" + key + "]";
+        string strMd5 = AES.MD5(plain);
         if (strMd5.Equals(serverSign) && respCode.Equals("0000"))
         {
             #region 订单处理
@@ -70,7 +70,7 @@ public partial class Bank_gopay_ReturnUrl : System.Web.UI.Page
  
                 string getUserSQL = "select user_key from cyrifen_user where user_code=@user_code";
                 DataRow dataUser = DBHelper.ExecuteReader(getUserSQL, true, DBHelper.CreateParameter("@user_code", bankorder_user));
-                string key1 = dataUser["user_key"].ToString();
+                string userkey = dataUser["user_key"].ToString();
 
                 if (bankorder_statu != "2")
                 {
@@ -82,14 +82,14 @@ public partial class Bank_gopay_ReturnUrl : System.Web.UI.Page
                     DBHelper.ExecuteScalar("cyrifen_BankOrderComplete", parameter);
                 }
                 bankorder_statu = "2";
-                string mySign = string.Format("serialno={0}&user={1}&money={2}&statu={3}&attach={4}&key={5}",
+                string toSign = string.Format("serialno={0}&user={1}&money={2}&statu={3}&attach={4}&key={5}",
                     bankorder_serialno,
                     bankorder_user,
                     bankorder_money,
                     bankorder_statu,
                     bankorder_attach,
-                    key1);
-                string mySignMD5 = AES.MD5(mySign).ToLower();
+                    userkey);
+                string mySignMD5 = AES.MD5(toSign).ToLower();
                 StringBuilder backUrl = new StringBuilder();
                 backUrl.AppendFormat("<form action=\"{0}\" method='post' id='frm'>", HttpUtility.HtmlEncode(bankorder_returnurl));
                 backUrl.AppendFormat("<input type='hidden' name='serialno' value=\"{0}\" >", HttpUtility.HtmlEncode(bankorder_serialno));
