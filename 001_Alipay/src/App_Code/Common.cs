@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 
-using System.Text;
 using System.ComponentModel.Design;
 using System.Web.Services;
 using System.Windows.Forms;
@@ -12,7 +11,6 @@ using System.Web;
 using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Collections.Specialized;
 

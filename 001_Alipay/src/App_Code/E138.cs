@@ -11,7 +11,6 @@ using System.Web;
 using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Net.NetworkInformation;
 

@@ -4,7 +4,6 @@ using System.Text;
 
 using System.IO;
 using System.Net;
-using System.Text;
 using System.ComponentModel.Design;
 using System.Web.Services;
 using System.Windows.Forms;
@@ -16,7 +15,6 @@ using System.Web;
 using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Collections.Generic;
 using System.Data.SqlClient;
 
 
