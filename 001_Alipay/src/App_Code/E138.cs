@@ -56,8 +56,7 @@ public class E138
             Param.Add("ReturnUrl", ReturnUrl);
             Param.Add("NotifyUrl", NotifyUrl);
             Param.Add("VerifyString", VerifyString);
-            string submit = Common.CreatePostUrl(Parameter["submiturl"], Param, true);
-            return submit;
+            return Common.CreatePostUrl(Parameter["submiturl"], Param, true);
         }
         catch (Exception e)
         {

@@ -58,9 +58,7 @@ public class Ecpss
             Param.Add("AdviceURL", AdviceURL);
             Param.Add("SignInfo", SignInfo);
 
-            string submit = Common.CreatePostUrl(Parameter["submiturl"], Param, true);
-
-            return submit;
+            return Common.CreatePostUrl(Parameter["submiturl"], Param, true);
 
         }
         catch (Exception e)

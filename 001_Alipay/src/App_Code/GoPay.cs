@@ -121,8 +121,7 @@ public class GoPay
         sParaTemp.Add("gopayServerTime", gopayServerTime);
         sParaTemp.Add("signValue", signValue);
         // Passing true appends the script that submits the form as soon as the browser parses it.
-        string submit = Common.CreatePostUrl(Parameter["submiturl"], sParaTemp, true);
-        return submit;
+        return Common.CreatePostUrl(Parameter["submiturl"], sParaTemp, true);
     }
 
 

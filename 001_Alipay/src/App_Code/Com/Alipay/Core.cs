@@ -73,8 +73,7 @@ namespace Com.Alipay {
             // The key is appended with no separator, so "a=1&b=2" with key "k" becomes "a=1&b=2k".
             prestr = prestr + key;
             //把拼接后的字符串再与安全校验码直接连接起来
-            string mysign = Sign(prestr, sign_type, _input_charset);
-            return mysign;
+            return Sign(prestr, sign_type, _input_charset);
         }
 
         /// <summary>
