@@ -44,7 +44,7 @@ public partial class Life_SearchMoneyLock : System.Web.UI.Page
 
             string key = dr["user_key"].ToString();
             //md5加密
-            if (sign != Utils.MD5((signstr + "&key=" + key)).ToLower())
+            if (sign != Utils.MD5(signstr + "&key=" + key).ToLower())
             {
                 Log.WriteSysLog("Temp/LifeSearchMoneyLock", "004 数字签名不正确\t" + sendstr);
                 this.Response.Write("004");
