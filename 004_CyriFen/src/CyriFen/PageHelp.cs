@@ -25,9 +25,10 @@ namespace CyriFen
         {
             DALHelp.CheckSql(abiao, where, ziduanStr, orderStr, sumList == null ? "" : string.Join(",", sumList));
             string from = " from " + abiao + " " + where;
-            RowCount = Convert.ToInt32(DBHelper.ExecuteScalar("select count(*)" + from, DBHelper.CreateParameters(paraInfo)));
+            IDbDataParameter[] para = DBHelper.CreateParameters(paraInfo);
+            RowCount = Convert.ToInt32(DBHelper.ExecuteScalar("select count(*)" + from, para));
             PageCount = PageSize > 0 ? (RowCount + PageSize - 1) / PageSize : 0;
-            var p = DBHelper.CreateParameters(paraInfo).Concat(new IDbDataParameter[] {
+            var p = para.Concat(new IDbDataParameter[] {
                 DBHelper.CreateParameter("@pagefirst", (PageIndex - 1) * PageSize + 1), DBHelper.CreateParameter("@pagelast", PageIndex * PageSize) }).ToArray();
             DataTable dt = DBHelper.ExecuteReader("select * from (select " + ziduanStr + ",row_number() over(" + orderStr + ") as pagerow" + from
                 + ") pagetable where pagerow between @pagefirst and @pagelast order by pagerow", p);
@@ -35,7 +36,7 @@ namespace CyriFen
             Rows = DALHelp.ToList(dt);
             if (sumList != null && sumList.Count > 0)
             {
-                DataRow r = DBHelper.ExecuteReader("select " + string.Join(",", sumList.Select(c => "sum(" + c + ")")) + from, true, DBHelper.CreateParameters(paraInfo));
+                DataRow r = DBHelper.ExecuteReader("select " + string.Join(",", sumList.Select(c => "sum(" + c + ")")) + from, true, para);
                 for (int i = 0; i < sumList.Count; i++) Sums[sumList[i]] = r[i] is DBNull ? null : r[i];
             }
         }
